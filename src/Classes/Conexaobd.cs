@@ -1,0 +1,176 @@
+using System;
+using System.Data;
+using System.Linq;
+using System.Net.Mail;
+using System.Reflection;
+using System.Data.SqlClient;
+using System.Collections.Generic;
+
+namespace Classes
+{
+    public class Conexaobd
+    {
+        #region propriedades e atributos
+        
+        SqlConnection conexao = new SqlConnection();
+        SqlCommand comandos = new SqlCommand();
+        string connectionString;
+        SqlDataReader dados;
+
+        public string ConnectionString
+        {
+            get { return connectionString; }
+            set { connectionString = value; }
+        }
+        public SqlDataReader Dados
+        {
+            get { return dados; }
+            set { dados = value; }
+        }
+
+        public SqlConnection Conexao
+        {
+            get { return conexao; }
+            set { conexao = value; }
+        }
+        #endregion
+
+        public void Conectar()
+        {
+            try
+            {   
+                if (string.IsNullOrEmpty(connectionString))
+                    ConnectionString = Properties.Settings.Default["TESTEConnectionString"].ToString();
+                Conexao.ConnectionString = ConnectionString;
+                Conexao.Open();
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public void Desconectar()
+        {
+            Conexao.Close();
+        }
+
+        private void Criar_database()
+        { }
+
+        public bool Criar_tabela(tabela tabela)
+        {
+            Conectar();
+            SqlTransaction transaction = Conexao.BeginTransaction();
+            SqlCommand cmd = new SqlCommand("", Conexao, transaction);
+            try
+            {   
+                cmd.CommandText = "CREATE TABLE dbo." + tabela.NOME + " (COD INT NOT NULL IDENTITY (1, 1)) ON [PRIMARY]";
+                cmd.ExecuteNonQuery();
+                cmd.CommandText = "ALTER TABLE dbo." + tabela.NOME + " ADD CONSTRAINT PK_COD PRIMARY KEY CLUSTERED (COD) WITH( STATISTICS_NORECOMPUTE = OFF, IGNORE_DUP_KEY = OFF, ALLOW_ROW_LOCKS = ON, ALLOW_PAGE_LOCKS = ON) ON [PRIMARY] ";
+                cmd.ExecuteNonQuery();                
+                foreach (campo c in tabela.CAMPOS)
+                {
+                    cmd.CommandText= "ALTER TABLE dbo." + tabela.NOME + " ADD " + c.NOME_CAMPO + " " + c.NOME_TIPO.ToUpper();
+                    if (!c.TAMANHO.Equals(null) && c.TAMANHO > 0)
+                        cmd.CommandText += "(" + c.TAMANHO + ")";
+                    if (c.PERMITIR_NULO)
+                        cmd.CommandText += " NULL";
+                    else
+                        cmd.CommandText += " NOT NULL";
+                    if (c.AUTO_INCREMENTO)
+                        cmd.CommandText += " IDENTITY(1,1)";
+                    cmd.ExecuteNonQuery();
+                
+                }
+                cmd.CommandText = "INSERT INTO ZTABELAS (NOME,DESCRICAO,DATA_CRIACAO) VALUES(@NOME,@DESCRICAO,GETDATE()) ";
+                cmd.Parameters.AddWithValue("@NOME",tabela.NOME);
+                cmd.Parameters.AddWithValue("@DESCRICAO",tabela.DESCRICAO);
+                cmd.ExecuteNonQuery();
+                transaction.Commit();
+                return true;
+            }
+            catch(Exception )
+            {
+                transaction.Rollback();
+                return false;
+            }
+            finally
+            {
+                cmd.Dispose();  
+                Desconectar();
+            }
+        }
+           
+
+        private void Criar_relacionamento()
+        { }
+
+        public DataSet GetTabelaDataSet(string selecao)
+        {
+            SqlDataAdapter da = new SqlDataAdapter(selecao, ConnectionString);
+            DataSet ds = new DataSet();
+            try
+            {
+                da.Fill(ds, "tabela");
+            }
+            catch (Exception)
+            { }
+            return ds;
+        }
+
+        public tabela GetTabelaReader(string selecao)
+        {
+            tabela tabela = new tabela();
+            try
+            {
+                comandos.Connection = Conexao;
+                comandos.CommandText = "select * from tabelas order by nome";
+                Conectar();
+                comandos.ExecuteReader();
+                
+            }
+            catch (Exception ex)
+            {
+                throw new Exception(ex.Message);
+            }
+            finally
+            {
+                Desconectar();
+            }
+            return tabela;
+        }
+
+        public List<tabela> Get_alltabelas()
+        {
+            SqlDataReader retorno;
+            List<tabela> L = new List<tabela>();
+            try
+            {
+                comandos.Connection = Conexao;
+                comandos.CommandText = "SELECT * FROM ZTABELAS ORDER BY NOME";
+                Conectar();
+                retorno = comandos.ExecuteReader();
+                while(retorno.Read())
+                {
+                    tabela t = new tabela();
+                    for(int i = 0; i < retorno.FieldCount; i++)
+                    {
+                        if (!string.IsNullOrEmpty(retorno[i].ToString().ToString()))
+                            if (t.GetType().GetProperties().ToList().Exists(x => x.Name.Equals(retorno.GetName(i))))
+                                t.GetType().GetProperty(retorno.GetName(i)).SetValue(t, retorno[i], null);
+                    }
+                    L.Add(t);
+                }
+            }
+            catch(Exception ex)
+            {
+                throw new Exception(ex.Message);
+            }
+            finally
+            {
+                Desconectar();
+            }
+            return L;
+        }
+    }
+}
