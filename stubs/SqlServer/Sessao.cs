@@ -274,7 +274,8 @@ namespace SqlServer
                     {
                         string nome = leitor.GetName(c);
                         res.Nomes.Add(nome == "?column?" ? "" : nome.ToUpperInvariant());
-                        res.Tipos.Add(leitor.GetFieldType(c));
+                        Type tipo = leitor.GetFieldType(c);
+                        res.Tipos.Add(tipo == typeof(DateOnly) ? typeof(DateTime) : tipo == typeof(TimeOnly) ? typeof(TimeSpan) : tipo);
                         res.TiposPg.Add(leitor.GetDataTypeName(c));
                         var col = esquema[c];
                         res.Decimais.Add(col.NumericPrecision > 0 && col.NumericScale != null ? (col.NumericPrecision.Value, col.NumericScale.Value) : null);
@@ -282,7 +283,11 @@ namespace SqlServer
                     while (leitor.Read())
                     {
                         var linha = new object[leitor.FieldCount];
-                        for (int c = 0; c < linha.Length; c++) linha[c] = leitor.IsDBNull(c) ? null : leitor.GetValue(c);
+                        for (int c = 0; c < linha.Length; c++)
+                        {
+                            object v = leitor.IsDBNull(c) ? null : leitor.GetValue(c);
+                            linha[c] = v is DateOnly d ? d.ToDateTime(TimeOnly.MinValue) : v is TimeOnly h ? h.ToTimeSpan() : v;
+                        }
                         res.Linhas.Add(linha);
                     }
                     res.Escrever(r);

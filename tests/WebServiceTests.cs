@@ -1,0 +1,45 @@
+using System.Linq;
+using Xunit;
+
+namespace Classes.Tests
+{
+    [Collection("Banco")]
+    public class WebServiceTests
+    {
+        readonly Banco banco;
+        public WebServiceTests(Banco banco) { this.banco = banco; }
+
+        [Fact]
+        public void Servico_com_metodos_e_parametros()
+        {
+            var ws = new WebServiceUtil();
+            ws.GetServico(1, banco.ConString);
+            Assert.Equal("http://ws.exemplo.com.br/cep.asmx", ws.URL);
+            Assert.Equal(new[] { "ConsultaCEP", "Rastreio" }, ws.METODOS.Select(m => m.NOME).ToArray());
+            Assert.Equal("50000-000", Assert.Single(ws.METODOS[0].PARAMETROS).VRPARAMETRO);
+
+            var soUm = new WebServiceUtil();
+            soUm.GetServicoByMetodo(1, 2, banco.ConString);
+            Assert.Equal("codigo", Assert.Single(Assert.Single(soUm.METODOS).PARAMETROS).PARAMETRO);
+            Assert.Equal(2, new MetodoWs().GetMetodosWs(1, banco.ConString).Count);
+            Assert.Equal(1, Assert.Single(new ParametrosWs().GetParametrosWs(1, banco.ConString)).WEBSERVICE);
+        }
+
+        [Fact]
+        public void Ligacao_de_servico_da_tela_com_parametros_e_retornos()
+        {
+            var ligacao = new WsTela().GetServicoTela("1", banco.ConString);
+            Assert.Equal("Busca CEP", ligacao.NOME);
+            Assert.Equal(acao_evento.Ao_editar_registro, ligacao.EVENTO);
+            Assert.Equal("F_FICHA_CLIENTE", ligacao.NOME_FUNCAO);
+            Assert.Equal(tipo_funcao.Consulta, ligacao.TP_FUNCAO);
+            var parametro = Assert.Single(ligacao.PARAMETROS);
+            Assert.Equal("cep", parametro.PARAMETRO);
+            Assert.Equal("50000-000", parametro.VALOR_CAMPO);
+            Assert.True(parametro.PARAMETRO_TELA);
+            var retorno = Assert.Single(ligacao.RETORNOS);
+            Assert.Equal("ENDERECO", retorno.ATU_PARAM_TELA);
+            Assert.True(retorno.EXIBIR_MSG_RET);
+        }
+    }
+}
