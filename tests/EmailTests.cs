@@ -22,7 +22,7 @@ namespace Classes.Tests
         [Fact]
         public void Emails_automaticos_com_destinatarios_de_uma_visao()
         {
-            var mail = Assert.Single(new EmailAuto().Get_allMailAuto(banco.ConString));
+            var mail = Assert.Single(new EmailAuto().Get_allMailAuto(banco.ConString, "COD = 1"));
             Assert.Equal("Bem-vindo", mail.ASSUNTO);
             Assert.True(mail.HTML);
             Assert.Equal(new[] { "Maria Souza", "João Lima" }, mail.DESTINATARIOS.Select(d => d.NOME).ToArray());
@@ -37,6 +37,29 @@ namespace Classes.Tests
         {
             new EmailAuto().GravaLogErro("Falha no 'servidor'", banco.ConString);
             Assert.Equal(DateTime.Today, banco.Valor("SELECT DATA FROM ZLOGERROMAIL WHERE ERRO = 'Falha no servidor'"));
+        }
+
+        [Fact]
+        public void Destinatarios_de_funcao_com_o_registro_ou_com_parametros()
+        {
+            var doRegistro = Assert.Single(new EmailAuto().Get_allMailAuto(banco.ConString, "COD = 2", "2"));
+            Assert.Equal("F_DESTINATARIOS('2')", doRegistro.VISAO);
+            Assert.Equal("joao@exemplo.com.br", Assert.Single(doRegistro.DESTINATARIOS).EMAIL);
+
+            var comParametros = new EmailAuto();
+            comParametros.Get_MailAuto(banco.ConString, "COD = 3", "1");
+            var maria = Assert.Single(comParametros.DESTINATARIOS);
+            Assert.Equal("maria@exemplo.com.br", maria.EMAIL);
+            Assert.Equal("Maria Souza", Assert.Single(maria.CAMPOSR).VALOR);
+        }
+
+        [Fact]
+        public void Procedimento_do_email_automatico_diz_se_mudou_registros()
+        {
+            var mail = new EmailAuto { EXEC_PROCEDURE = "P_MARCA_SENHA" };
+            Assert.True(mail.ExecProcedure(banco.ConString, "3"));
+            Assert.Equal(true, banco.Valor("SELECT ALTERAR_SENHA_LOGIN FROM ZUSUARIOS WHERE COD = 3"));
+            Assert.False(mail.ExecProcedure(banco.ConString, "99"));
         }
     }
 }

@@ -49,5 +49,13 @@ namespace Classes.Tests
             Assert.Equal("@COD", parametro.PARAMETRO);
             Assert.True(parametro.OBRIGATORIO);
         }
+
+        [Fact]
+        public void Valores_das_tags_vindos_da_funcao_da_visao()
+        {
+            var tags = new TagValores().GetTagsValores(1, "F_FICHA_CLIENTE", "1", banco.ConString);
+            Assert.Equal(new[] { "#NOME#", "#LIMITE#" }, tags.Select(t => t.TAG).ToArray());
+            Assert.Equal(new[] { "Ana", "1500,50" }, tags.Select(t => t.VALOR).ToArray());
+        }
     }
 }

@@ -96,5 +96,71 @@ namespace Classes.Tests
             Assert.Equal("formatarMoeda(this)", js.PARAMETROS);
             Assert.Equal(5, js.TABELA);
         }
+    
+        [Fact]
+        public void Opcoes_da_tela_e_funcao_do_banco_de_uma_opcao()
+        {
+            var opcoes = new OpcoesTela().Get_allOpcoesTela(banco.ConString, "1");
+            Assert.Equal(new[] { "Atualizar limite", "Dobrar" }, opcoes.Select(o => o.NOME).ToArray());
+            Assert.Equal("F_LIMITE_CIDADE", opcoes[0].NOME_FUNCAO);
+            Assert.Empty(new OpcoesTela().Get_allOpcoesTela(banco.ConString, "2"));
+
+            var dobrar = new OpcoesTela().Get_OpcaoTela("1", banco.ConString);
+            Assert.Equal(tipo_funcao.Consulta, dobrar.TP_FUNCAO);
+            Assert.Equal("INT", dobrar.TIPO_RETORNO);
+            dobrar.ExecutaEvento("F_DOBRO(21)", banco.ConString);
+            Assert.Equal("42", Assert.Single(dobrar.DADOSRETORNO).VALOR);
+
+            opcoes[0].ExecutaEvento("F_LIMITE_CIDADE(1)", banco.ConString);
+            Assert.Equal("1500,50", opcoes[0].DADOSRETORNO.Single(d => d.NOME_CAMPO == "LIMITE").VALOR);
+        }
+
+        [Fact]
+        public void Abas_de_campos_com_seus_campos_e_abas_de_tabelas()
+        {
+            var abas = new ficha_tab_campos().Get_allfichas(5, banco.ConString);
+            Assert.Equal(new[] { "Geral", "Financeiro" }, abas.Select(a => a.NOME).ToArray());
+            Assert.Equal(new[] { "COD", "NOME", "CIDADE" }, abas[0].CAMPOS.Select(c => c.NOME_CAMPO).ToArray());
+            Assert.Equal(new[] { "LIMITE", "ATIVO" }, abas[1].CAMPOS.Select(c => c.NOME_CAMPO).ToArray());
+            Assert.Equal("CLIENTES", abas[1].NOME_TABELA);
+            Assert.Equal("LIMITE", Assert.Single(new ficha_tab_campos().Get_allfichas(5, banco.ConString, "AND C.VISIVEL = 1")[1].CAMPOS).NOME_CAMPO);
+
+            var relacionadas = Assert.Single(new ficha_tab_tabelas().Get_allfichas(4, banco.ConString));
+            Assert.Equal("Clientes da cidade", relacionadas.NOME);
+            Assert.Equal("CLIENTES", relacionadas.NOME_TB_RELACAO);
+            Assert.Equal("CIDADES", relacionadas.NOME_TABELA);
+        }
+
+        [Fact]
+        public void Campos_da_tabela_e_da_aba_com_eventos()
+        {
+            var campos = new campo_tela().Get_allcampos(5, banco.ConString);
+            Assert.Equal(new[] { "COD", "NOME", "CIDADE", "LIMITE", "ATIVO" }, campos.Select(c => c.NOME_CAMPO).ToArray());
+            Assert.Equal(new[] { false, true, true, false, false }, campos.Select(c => c.POSSUIEVENTO).ToArray());
+            Assert.Equal("CIDADES", campos[2].NOME_TABELA_REL);
+
+            var financeiro = new campo_tela().Get_allcamposByFicha(5, 5, banco.ConString);
+            Assert.Equal(new[] { "LIMITE", "ATIVO" }, financeiro.Select(c => c.NOME_CAMPO).ToArray());
+            Assert.Equal("Financeiro", financeiro[0].NOME_FICHA);
+            Assert.Equal(5, financeiro[0].MASCARA);
+            Assert.False(financeiro[0].POSSUIEVENTO);
+        }
+
+        [Fact]
+        public void Executa_funcao_de_tabela_funcao_escalar_e_procedimento_do_evento()
+        {
+            var evento = new EventoCampo().Get_allEventos("20", banco.ConString)[0];
+            evento.ExecutaEvento("F_LIMITE_CIDADE(1)", banco.ConString);
+            Assert.Equal("1", evento.DADOSRETORNO.Single(d => d.NOME_CAMPO == "CLIENTES").VALOR);
+
+            var escalar = new EventoCampo { TP_FUNCAO = tipo_funcao.Consulta, TIPO_RETORNO = "INT" };
+            escalar.ExecutaEvento("dbo.F_DOBRO(50)", banco.ConString);
+            Assert.Equal("100", Assert.Single(escalar.DADOSRETORNO).VALOR);
+
+            var procedimento = new EventoCampo { TP_FUNCAO = tipo_funcao.Procedure };
+            procedimento.ExecutaEvento("P_TOTAL_CIDADE(2)", banco.ConString);
+            Assert.Equal("20", procedimento.DADOSRETORNO.Single(d => d.NOME_CAMPO == "TOTAL").VALOR);
+            Assert.Equal("Olinda", procedimento.DADOSRETORNO.Single(d => d.NOME_CAMPO == "NOME").VALOR);
+        }
     }
 }

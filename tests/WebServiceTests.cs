@@ -41,5 +41,24 @@ namespace Classes.Tests
             Assert.Equal("ENDERECO", retorno.ATU_PARAM_TELA);
             Assert.True(retorno.EXIBIR_MSG_RET);
         }
+
+        [Fact]
+        public void Ligacoes_da_tela_e_da_tabela_executando_visao_e_procedimento_de_retorno()
+        {
+            var daTela = Assert.Single(new WsTela().GetServicosTela(banco.ConString, "1"));
+            Assert.Equal("F_FICHA_CLIENTE", daTela.NOME_FUNCAO);
+            Assert.Equal("P_GRAVA_LIMITE", daTela.NOME_FUNCAO_RET);
+            Assert.Equal("cep", Assert.Single(daTela.PARAMETROS).PARAMETRO);
+            Assert.Equal("logradouro", Assert.Single(daTela.RETORNOS).PARAM_RETORNO);
+            Assert.Empty(new WsTela().GetServicosTela(banco.ConString, "2"));
+            Assert.Equal("Busca CEP", Assert.Single(new WsTela().GetServicosTabela(banco.ConString, "5")).NOME);
+
+            daTela.ExecutaView(banco.ConString);
+            Assert.Equal(new[] { "NOME", "LIMITE" }, daTela.VALORESVIEW.Select(v => v.CAMPO).ToArray());
+            Assert.Equal("Ana", daTela.VALORESVIEW[0].VALOR);
+
+            daTela.ExecutaFuncao(banco.ConString);
+            Assert.Equal(750m, banco.Valor("SELECT LIMITE FROM CLIENTES WHERE COD = 2"));
+        }
     }
 }

@@ -307,7 +307,7 @@ namespace SqlServer
         {
             int i = 1;
             string nome = NomeObjeto(t, i);
-            while (i < t.Count && (t[i].Identificador || t[i].Simbolo("."))) i++;
+            i = DepoisDoNome(t, i);
             var argumentos = new List<List<Token>>();
             var atual = new List<Token>();
             int nivel = 0;
@@ -377,7 +377,7 @@ namespace SqlServer
             string tipo;
             int i = 2;
             string nome = NomeObjeto(t, i);
-            while (i < t.Count && (t[i].Identificador || t[i].Simbolo("."))) i++;
+            i = DepoisDoNome(t, i);
             int inicioParam = i, fimParam;
             bool funcao = t[1].E("FUNCTION");
             if (funcao)
@@ -434,9 +434,18 @@ namespace SqlServer
         static string NomeObjeto(List<Token> t, int i)
         {
             string nome = "";
-            for (; i < t.Count && (t[i].Identificador || t[i].Simbolo(".")); i++)
-                if (t[i].Identificador) nome = t[i].Texto;
+            for (; i < t.Count && t[i].Identificador; i += 2)
+            {
+                nome = t[i].Texto;
+                if (i + 1 >= t.Count || !t[i + 1].Simbolo(".")) break;
+            }
             return nome.ToUpperInvariant();
+        }
+
+        static int DepoisDoNome(List<Token> t, int i)
+        {
+            while (i + 2 < t.Count && t[i + 1].Simbolo(".")) i += 2;
+            return i + 1;
         }
 
         NpgsqlCommand Comando(string sql, params (string nome, object valor)[] parametros)
