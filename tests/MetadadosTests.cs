@@ -86,7 +86,7 @@ namespace Classes.Tests
             int codRegistro = new campos_dados().SalvarDados(registro, "PEDIDOS", 7, banco.ConString);
             var lido = new campos_dados().Get_Dados("PEDIDOS", codRegistro, banco.ConString);
             Assert.Equal("7", lido.Single(d => d.NOME_CAMPO == "ID_USER").VALOR);
-            Assert.Equal("INT", lido.Single(d => d.NOME_CAMPO == "COD").DBTIPO);
+            Assert.Equal(codRegistro.ToString(), lido.Single(d => d.NOME_CAMPO == "COD").VALOR);
 
             Assert.Equal(cod, DefinirTabela("PEDIDOS", false, cod.ToString()));
             Assert.Equal(0L, Valor("SELECT COUNT(*) FROM sys.triggers WHERE name = 'LOG_PEDIDOS'"));

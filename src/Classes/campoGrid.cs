@@ -379,8 +379,7 @@ namespace Classes
                     bool controlalog = false;
                     bool.TryParse(dados.Where(d => d.NOME_CAMPO.ToUpper().Equals("CONTROLA_LOG")).SingleOrDefault().VALOR, out controlalog);
 
-                    int codtabela = 0;
-                    int.TryParse(dados.Where(d => d.NOME_CAMPO.ToUpper().Equals("COD")).SingleOrDefault().VALOR, out codtabela);
+                    int codtabela = cod;
 
                     string nometabela = dados.Where(d => d.NOME_CAMPO.ToUpper().Equals("NOME")).SingleOrDefault().VALOR;
                     if (controlalog)
