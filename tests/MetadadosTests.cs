@@ -51,8 +51,9 @@ namespace Classes.Tests
             var conexao = new Conexaobd();
             Assert.True(conexao.Criar_tabela(new tabela { NOME = "MARCAS", DESCRICAO = "Marcas",
                 CAMPOS = new List<campo> { new campo { NOME_CAMPO = "NOME", NOME_TIPO = "varchar", TAMANHO = 40, PERMITIR_NULO = true } } }));
-            Assert.Equal(1L, Valor("SELECT COUNT(*) FROM sys.objects WHERE name = 'PK_COD' AND type = 'PK' AND OBJECT_NAME(parent_object_id) = 'MARCAS'"));
+            Assert.Equal(1L, Valor("SELECT COUNT(*) FROM sys.objects WHERE type = 'PK' AND OBJECT_NAME(parent_object_id) = 'MARCAS'"));
             Assert.Equal("Marcas", new tabela().Get_tabelaByName("MARCAS", banco.ConString).DESCRICAO);
+            Assert.True(conexao.Criar_tabela(new tabela { NOME = "MODELOS", DESCRICAO = "Modelos", CAMPOS = new List<campo>() }));
             Assert.False(conexao.Criar_tabela(new tabela { NOME = "MARCAS", CAMPOS = new List<campo>() }));
         }
 

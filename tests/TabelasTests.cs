@@ -26,7 +26,7 @@ namespace Classes.Tests
         {
             var todas = new tabela().Get_alltabelas(banco.ConString);
             Assert.Equal(new[] { "CIDADES", "CLIENTES" }, todas.Select(t => t.NOME).Where(n => !n.StartsWith("Z")).Take(2).ToArray());
-            Assert.Equal(todas.Count, new tabela().GetTabelasTeste(banco.ConString).Count);
+            Assert.Equal(todas.Select(t => t.NOME), new tabela().GetTabelasTeste(banco.ConString).Select(t => t.NOME));
             Assert.Equal(4, new tabela().Get_tabelaByName("CIDADES", banco.ConString).COD);
             Assert.Equal("ZSISTEMA", new tabela().Get_tabelaByCod(3, banco.ConString).NOME);
             Assert.Null(new tabela().Get_tabelaByName("NAO_EXISTE", banco.ConString));
@@ -39,6 +39,10 @@ namespace Classes.Tests
             var ds = conexao.GetTabelaDataSet("SELECT NOME, LIMITE FROM CLIENTES WHERE COD = 1");
             Assert.Equal("Ana", ds.Tables["tabela"].Rows[0]["NOME"]);
             Assert.Equal(1500.50m, ds.Tables["tabela"].Rows[0]["LIMITE"]);
+
+            var lida = conexao.GetTabelaReader("SELECT * FROM ZTABELAS WHERE NOME = 'CLIENTES'");
+            Assert.Equal(5, lida.COD);
+            Assert.Equal("Clientes", lida.DESCRICAO);
 
             var tudo = new tabela_dados().Get_DadosTabela("CIDADES", banco.ConString);
             Assert.Equal(new[] { "Recife", "Olinda" }, tudo.Rows.Cast<System.Data.DataRow>().Select(r => (string)r["NOME"]).Take(2).ToArray());
@@ -99,10 +103,20 @@ namespace Classes.Tests
         }
 
         [Fact]
+        public void Tipos_de_dados_selecionaveis_pela_conexao_padrao()
+        {
+            var tipos = new Tipos_dados().GetTiposDados();
+            Assert.Equal(new[] { "BIT", "DATE", "DATETIME", "DECIMAL", "INT", "TIME", "VARCHAR" }, tipos.Select(t => t.NOME).ToArray());
+            Assert.Equal(50, tipos[6].TAMANHO_PADRAO);
+            Assert.True(tipos[4].IDENTY);
+        }
+
+        [Fact]
         public void Tipo_de_dado_pelo_codigo()
         {
             var tipo = new Tipos_dados().Get_TipoDado(3, banco.ConString);
             Assert.Equal("DECIMAL", tipo.NOME);
+            Assert.Equal("Decimal", tipo.TIPO);
             Assert.Equal(2, tipo.CASAS_DECIMAIS);
             Assert.True(tipo.EDITAVEL);
         }

@@ -34,10 +34,12 @@ namespace Classes.Tests
         {
             var eventos = new EventoTela().Get_allEventos(1, banco.ConString);
             Assert.Equal(new[] { "Mensagem", "Redirecionar" }, eventos.Select(e => e.NOME_EVENTO).ToArray());
+            Assert.Equal(new[] { 1, 2 }, eventos.Select(e => e.ENVENTO).ToArray());
             var aoSalvar = Assert.Single(new EventoTela().Get_EventosByAcao(1, 3, banco.ConString));
             Assert.Equal("Depois de salvar", aoSalvar.DESCRICAO);
             Assert.Equal("Lista.aspx", aoSalvar.PARAMETROS);
             Assert.True(aoSalvar.USAREG);
+            Assert.Equal(2, aoSalvar.ENVENTO);
         }
 
         [Fact]
@@ -46,6 +48,7 @@ namespace Classes.Tests
             Assert.Equal("LIMITE", new campo_tela().Get_campoByCod(21, banco.ConString).NOME_CAMPO);
 
             var cidade = new campo_tela().Get_campoByNome("CIDADE", "CLIENTES", banco.ConString);
+            Assert.Equal(20, cidade.COD);
             Assert.Equal(4, cidade.TABELA_REL);
             Assert.Equal(17, cidade.CAMPO_REL);
             Assert.Equal(2, cidade.TIPO_CAMPO);

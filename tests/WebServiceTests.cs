@@ -34,6 +34,7 @@ namespace Classes.Tests
             Assert.Equal("F_FICHA_CLIENTE", ligacao.NOME_FUNCAO);
             Assert.Equal(tipo_funcao.Consulta, ligacao.TP_FUNCAO);
             var parametro = Assert.Single(ligacao.PARAMETROS);
+            Assert.Equal(1, parametro.COD);
             Assert.Equal("cep", parametro.PARAMETRO);
             Assert.Equal("50000-000", parametro.VALOR_CAMPO);
             Assert.True(parametro.PARAMETRO_TELA);

@@ -66,7 +66,7 @@ namespace Classes
             {   
                 cmd.CommandText = "CREATE TABLE dbo." + tabela.NOME + " (COD INT NOT NULL IDENTITY (1, 1)) ON [PRIMARY]";
                 cmd.ExecuteNonQuery();
-                cmd.CommandText = "ALTER TABLE dbo." + tabela.NOME + " ADD CONSTRAINT PK_COD PRIMARY KEY CLUSTERED (COD) WITH( STATISTICS_NORECOMPUTE = OFF, IGNORE_DUP_KEY = OFF, ALLOW_ROW_LOCKS = ON, ALLOW_PAGE_LOCKS = ON) ON [PRIMARY] ";
+                cmd.CommandText = "ALTER TABLE dbo." + tabela.NOME + " ADD CONSTRAINT PK_" + tabela.NOME + " PRIMARY KEY CLUSTERED (COD) WITH( STATISTICS_NORECOMPUTE = OFF, IGNORE_DUP_KEY = OFF, ALLOW_ROW_LOCKS = ON, ALLOW_PAGE_LOCKS = ON) ON [PRIMARY] ";
                 cmd.ExecuteNonQuery();                
                 foreach (campo c in tabela.CAMPOS)
                 {
@@ -124,10 +124,13 @@ namespace Classes
             try
             {
                 comandos.Connection = Conexao;
-                comandos.CommandText = "select * from tabelas order by nome";
+                comandos.CommandText = selecao;
                 Conectar();
-                comandos.ExecuteReader();
-                
+                dados = comandos.ExecuteReader();
+                if (dados.Read())
+                    for (int i = 0; i < dados.FieldCount; i++)
+                        if (!string.IsNullOrEmpty(dados[i].ToString()) && tabela.GetType().GetProperties().ToList().Exists(x => x.Name.Equals(dados.GetName(i).ToUpper())))
+                            tabela.GetType().GetProperty(dados.GetName(i).ToUpper()).SetValue(tabela, dados[i], null);
             }
             catch (Exception ex)
             {

@@ -252,7 +252,7 @@ namespace Classes
                     conn.ConnectionString = conString;
                 }
                 cmd.Connection = conn.Conexao;
-                cmd.CommandText = @"SELECT * FROM ZCAMPOS CP
+                cmd.CommandText = @"SELECT CP.* FROM ZCAMPOS CP
                                         JOIN ZTABELAS TB ON CP.COD_TABELA = TB.COD
                                         WHERE CP.NOME_CAMPO = @CAMPO AND  TB.NOME = @TABELA";
                 cmd.Parameters.AddWithValue("@CAMPO", nomeCampo);

@@ -82,7 +82,7 @@ namespace Classes
                 if (!string.IsNullOrEmpty(conString))
                     c.ConnectionString = conString;
                 comando.Connection = c.Conexao;
-                comando.CommandText = @"SELECT T.*,TB.DESCRICAO NOME_EVENTO FROM ZEVENTOS_TELA T
+                comando.CommandText = @"SELECT T.*,T.EVENTO AS ENVENTO,TB.DESCRICAO NOME_EVENTO FROM ZEVENTOS_TELA T
                                         JOIN ZITENS_TAB_GENERICA TB ON T.EVENTO = TB.COD
                                         WHERE T.TELA = @CODTELA";
                 comando.Parameters.AddWithValue("@CODTELA", codTela);
@@ -124,7 +124,7 @@ namespace Classes
                 if (!string.IsNullOrEmpty(conString))
                     c.ConnectionString = conString;
                 comando.Connection = c.Conexao;
-                comando.CommandText = @"SELECT T.*,TB.DESCRICAO NOME_EVENTO FROM ZEVENTOS_TELA T
+                comando.CommandText = @"SELECT T.*,T.EVENTO AS ENVENTO,TB.DESCRICAO NOME_EVENTO FROM ZEVENTOS_TELA T
                                         JOIN ZITENS_TAB_GENERICA TB ON T.EVENTO = TB.COD
                                         WHERE T.TELA = @CODTELA AND ACAO =@ACAO";
                 comando.Parameters.AddWithValue("@CODTELA", codTela);

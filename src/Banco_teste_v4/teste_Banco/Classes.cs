@@ -176,7 +176,7 @@ namespace Classes
                 retorno = comandos.ExecuteReader();
                 while (retorno.Read())
                 {
-                    
+                    obj = Activator.CreateInstance(obj.GetType());
                     for (int i = 0; i < retorno.FieldCount; i++)
                     {
                         if (!string.IsNullOrEmpty(retorno[i].ToString()) && obj.GetType().GetProperties().ToList<PropertyInfo>().Exists(x => x.Name.Equals(retorno.GetName(i).ToUpper())))

@@ -27,7 +27,7 @@ namespace Classes
             set { cod = value; }
         }
 
-        public string Tipo
+        public string TIPO
         {
             get { return tipo; }
             set { tipo = value; }
@@ -91,7 +91,7 @@ namespace Classes
             try
             {
                 comando.Connection = database.Conexao;
-                comando.CommandText = "SELECT * FROM TIPOS_DADOS WHERE SELECIONAVEL=1 ORDER BY NOME";
+                comando.CommandText = "SELECT * FROM ZTIPOS_DADOS WHERE SELECIONAVEL=1 ORDER BY NOME";
                 database.Conectar();
                 retorno = comando.ExecuteReader();
                 while (retorno.Read())

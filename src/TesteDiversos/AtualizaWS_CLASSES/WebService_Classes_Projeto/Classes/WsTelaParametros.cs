@@ -15,7 +15,7 @@ namespace Classes
         string valor_campo;
         bool parametro_tela;
 
-        public int Cod { get => cod; set => cod = value; }
+        public int COD { get => cod; set => cod = value; }
         public int WSTELA { get => wstela; set => wstela = value; }
         public string PARAMETRO { get => parametro; set => parametro = value; }
         public string CAMPO { get => campo; set => campo = value; }
