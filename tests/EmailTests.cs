@@ -61,5 +61,36 @@ namespace Classes.Tests
             Assert.Equal(true, banco.Valor("SELECT ALTERAR_SENHA_LOGIN FROM ZUSUARIOS WHERE COD = 3"));
             Assert.False(mail.ExecProcedure(banco.ConString, "99"));
         }
+
+        /// <summary>Sends through an account row pointing at a netDumbster server of its own (the library leaves its
+        /// SmtpClient open, and netDumbster serves one connection at a time).</summary>
+        netDumbster.smtp.SmtpMessage Enviar(Action<Email> envio)
+        {
+            using (var smtp = netDumbster.smtp.SimpleSmtpServer.Start())
+            {
+                int cod = (int)banco.Valor("INSERT INTO ZCONTAS_EMAIL (EMAIL, APELIDO, USUARIO, SENHA, HOST_SMTP, PORTA, SSL) VALUES " +
+                    "('smtp@exemplo.com.br', 'Teste', 'u', 's', '127.0.0.1', " + smtp.Configuration.Port + ", 0) SELECT MAX(COD) FROM ZCONTAS_EMAIL");
+                envio(new Email().Get_EmailByCod(cod, banco.ConString));
+                return Assert.Single(smtp.ReceivedEmail);
+            }
+        }
+
+        [Fact]
+        public void Envia_email_por_smtp_com_copias_ocultas_em_html_ou_texto()
+        {
+            var html = Enviar(conta => conta.EnviarEmail("maria@exemplo.com.br", "Maria", "Bem-vinda", "<p>Olá</p>", "a@exemplo.com.br; b@exemplo.com.br", true));
+            Assert.Equal("maria@exemplo.com.br", Assert.Single(html.ToAddresses).Address);
+            Assert.Equal(new[] { "a@exemplo.com.br", "b@exemplo.com.br" }, html.BccAddresses.Select(a => a.Address).ToArray());
+            Assert.Equal("Bem-vinda", html.Subject);
+            Assert.Equal("smtp@exemplo.com.br", html.FromAddress.Address);
+            Assert.Equal("<p>Olá</p>", html.MessageParts[0].BodyData);
+            Assert.Contains("Content-Type: text/html", html.Data);
+
+            var texto = Enviar(conta => conta.EnviarEmail("joao@exemplo.com.br", "João", "Aviso", "Texto simples", null));
+            Assert.Equal("joao@exemplo.com.br", Assert.Single(texto.ToAddresses).Address);
+            Assert.Empty(texto.BccAddresses);
+            Assert.Equal("Texto simples", texto.MessageParts[0].BodyData);
+            Assert.Contains("Content-Type: text/plain", texto.Data);
+        }
     }
 }
