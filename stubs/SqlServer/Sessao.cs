@@ -3,10 +3,8 @@
 // text and expanded where they are called; triggers are recorded (sys.triggers, OBJECT_ID) but their bodies never run.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Text;
 using Npgsql;
 

@@ -2,7 +2,6 @@
 // rewrites the T-SQL forms that the library Classes sends into PostgreSQL, each in its simplest mapping.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace SqlServer
 {
