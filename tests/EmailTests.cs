@@ -13,7 +13,7 @@ namespace Classes.Tests
         [Fact]
         public void Contas_de_email()
         {
-            var conta = Assert.Single(new Email().Get_allEmails(banco.ConString, "SSL = 0"));
+            var conta = Assert.Single(new Email().Get_allEmails(banco.ConString, "APELIDO = 'Gerador'"));
             Assert.Equal("gerador@exemplo.com.br", conta.EMAIL);
             Assert.Equal("127.0.0.1", new Email().Get_EmailByCod(conta.COD, banco.ConString).HOST_SMTP);
             Assert.Empty(new Email().Get_allEmails(banco.ConString, "SSL = 1"));
