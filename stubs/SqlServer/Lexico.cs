@@ -154,7 +154,7 @@ namespace SqlServer
             return t.Count - 1;
         }
 
-        /// <summary>The arguments between the parenthesis at <paramref name="abre"/> and its pair, split at commas.</summary>
+        /// <summary>The tokens after <paramref name="abre"/> and before <paramref name="fecha"/>, split at the commas outside parentheses.</summary>
         public static List<List<Token>> Argumentos(List<Token> t, int abre, int fecha)
         {
             var args = new List<List<Token>>();

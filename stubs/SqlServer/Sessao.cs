@@ -306,17 +306,7 @@ namespace SqlServer
             int i = 1;
             string nome = NomeObjeto(t, i);
             i = DepoisDoNome(t, i);
-            var argumentos = new List<List<Token>>();
-            var atual = new List<Token>();
-            int nivel = 0;
-            for (; i < t.Count; i++)
-            {
-                if (t[i].Simbolo("(")) nivel++;
-                if (t[i].Simbolo(")")) nivel--;
-                if (nivel == 0 && t[i].Simbolo(",")) { argumentos.Add(atual); atual = new List<Token>(); continue; }
-                atual.Add(t[i]);
-            }
-            if (atual.Count > 0) argumentos.Add(atual);
+            var argumentos = Lexico.Argumentos(t, i - 1, t.Count);
             if (nome == "SP_EXECUTESQL")
             {
                 var texto = argumentos[0].First(x => x.Tipo == TipoToken.Texto || x.Tipo == TipoToken.Literal);
