@@ -118,12 +118,12 @@ namespace SqlServer
                         byte[] v = Bytes(n);
                         if (tipo == 0x26) return (nome, n == 1 ? v[0].ToString() : n == 2 ? BitConverter.ToInt16(v, 0).ToString() : n == 4 ? BitConverter.ToInt32(v, 0).ToString(CultureInfo.InvariantCulture) : BitConverter.ToInt64(v, 0).ToString(CultureInfo.InvariantCulture));
                         if (tipo == 0x68) return (nome, v[0] != 0 ? "1" : "0");
-                        if (tipo == 0x6D) return (nome, (n == 4 ? BitConverter.ToSingle(v, 0) : BitConverter.ToDouble(v, 0)).ToString("R", CultureInfo.InvariantCulture));
+                        if (tipo == 0x6D) return (nome, "CAST(" + (n == 4 ? BitConverter.ToSingle(v, 0) : BitConverter.ToDouble(v, 0)).ToString("R", CultureInfo.InvariantCulture) + " AS float8)");
                         if (tipo == 0x24) return (nome, "'" + new Guid(v) + "'");
                         DateTime data = n == 4
                             ? new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(v, 0)).AddMinutes(BitConverter.ToUInt16(v, 2))
                             : new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(v, 0)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(v, 4) * 10 / 3.0));
-                        return (nome, "'" + data.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture) + "'");
+                        return (nome, "CAST('" + data.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture) + "' AS timestamp)");
                     }
                 case 0x6A: case 0x6C:
                     {
@@ -141,7 +141,7 @@ namespace SqlServer
                         int n = Byte();
                         if (n == 0) return (nome, "NULL");
                         var b = Bytes(3);
-                        return (nome, "'" + new DateTime(1, 1, 1).AddDays(b[0] | b[1] << 8 | b[2] << 16).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'");
+                        return (nome, "CAST('" + new DateTime(1, 1, 1).AddDays(b[0] | b[1] << 8 | b[2] << 16).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "' AS date)");
                     }
                 case 0x29: case 0x2A:
                     {
@@ -156,7 +156,7 @@ namespace SqlServer
                         string texto = hora.ToString(@"hh\:mm\:ss\.fffffff", CultureInfo.InvariantCulture);
                         if (tipo == 0x2A)
                             texto = new DateTime(1, 1, 1).AddDays(b[nHora] | b[nHora + 1] << 8 | b[nHora + 2] << 16).ToString("yyyy-MM-dd ", CultureInfo.InvariantCulture) + texto;
-                        return (nome, "'" + texto + "'");
+                        return (nome, "CAST('" + texto + (tipo == 0x2A ? "' AS timestamp)" : "' AS time)"));
                     }
                 case 0xE7: case 0xEF: case 0xA7: case 0xAF: case 0xA5: case 0xAD:
                     {
