@@ -122,27 +122,46 @@ INSERT INTO ZFICHA_TAB_CAMPOS (COD_TABELA, NOME, ORDEM) VALUES ((SELECT COD FROM
 INSERT INTO ZFICHA_TAB_CAMPOS (COD_TABELA, NOME, ORDEM) VALUES ((SELECT COD FROM ZTABELAS WHERE NOME = 'ZCAMPOS'), 'Geral', 1)
 GO
 
--- the fields of ZTABELAS and ZCAMPOS, as the generator shows them (TIPO_CAMPO: 1 texto, 2 lista, 3 caixa de seleção)
+-- the fields of ZTABELAS and ZCAMPOS, as the generator shows them (TIPO_CAMPO: 1 texto, 2 lista, 3 caixa de seleção,
+-- 10 data); every column is described, so their rows read as records; the ones not shown are hidden (VISIVEL 0)
 INSERT INTO ZCAMPOS (NOME_CAMPO, COD_TABELA, NOME_CAPTION, TIPO_CAMPO, TAMANHO_CAMPO, ORDEM, EDITAVEL, VISIVEL, OBRIGATORIO, DBTIPO, DBTAMANHO, FICHA)
-    SELECT C.NOME_CAMPO, T.COD, C.NOME_CAPTION, C.TIPO_CAMPO, C.TAMANHO_CAMPO, C.ORDEM, C.EDITAVEL, 1, C.OBRIGATORIO, TD.COD, C.DBTAMANHO, F.COD
-    FROM (SELECT 'ZTABELAS' AS TABELA, 'COD' AS NOME_CAMPO, 'Código' AS NOME_CAPTION, 1 AS TIPO_CAMPO, 10 AS TAMANHO_CAMPO, 1 AS ORDEM, 0 AS EDITAVEL, 1 AS OBRIGATORIO, 'INT' AS TIPO, NULL AS DBTAMANHO
-          UNION ALL SELECT 'ZTABELAS', 'NOME', 'Nome', 1, 100, 2, 1, 1, 'VARCHAR', '100'
-          UNION ALL SELECT 'ZTABELAS', 'DESCRICAO', 'Descrição', 1, 200, 3, 1, 0, 'VARCHAR', '200'
-          UNION ALL SELECT 'ZTABELAS', 'CONTROLA_LOG', 'Controla log', 3, 1, 4, 1, 0, 'BIT', NULL
-          UNION ALL SELECT 'ZCAMPOS', 'COD', 'Código', 1, 10, 1, 0, 1, 'INT', NULL
-          UNION ALL SELECT 'ZCAMPOS', 'NOME_CAMPO', 'Nome do campo', 1, 100, 2, 1, 1, 'VARCHAR', '100'
-          UNION ALL SELECT 'ZCAMPOS', 'COD_TABELA', 'Tabela', 2, 10, 3, 1, 1, 'INT', NULL
-          UNION ALL SELECT 'ZCAMPOS', 'NOME_CAPTION', 'Título', 1, 100, 4, 1, 0, 'VARCHAR', '100'
-          UNION ALL SELECT 'ZCAMPOS', 'TIPO_CAMPO', 'Tipo do campo', 2, 10, 5, 1, 1, 'INT', NULL
-          UNION ALL SELECT 'ZCAMPOS', 'ORDEM', 'Ordem', 1, 10, 6, 1, 0, 'INT', NULL
-          UNION ALL SELECT 'ZCAMPOS', 'VISIVEL', 'Visível', 3, 1, 7, 1, 0, 'BIT', NULL
-          UNION ALL SELECT 'ZCAMPOS', 'DBTIPO', 'Tipo de dado', 2, 10, 8, 1, 1, 'INT', NULL
-          UNION ALL SELECT 'ZCAMPOS', 'DBTAMANHO', 'Tamanho', 1, 20, 9, 1, 0, 'VARCHAR', '20'
-          UNION ALL SELECT 'ZCAMPOS', 'TABELA_REL', 'Tabela relacionada', 2, 10, 10, 1, 0, 'INT', NULL
-          UNION ALL SELECT 'ZCAMPOS', 'CHAVE_UNICA', 'Chave única', 3, 1, 11, 1, 0, 'BIT', NULL) AS C
+    SELECT C.NOME_CAMPO, T.COD, C.NOME_CAPTION, C.TIPO_CAMPO, C.TAMANHO_CAMPO, C.ORDEM, C.EDITAVEL, C.VISIVEL, C.OBRIGATORIO, TD.COD, C.DBTAMANHO, F.COD
+    FROM (SELECT 'ZTABELAS' AS TABELA, 'COD' AS NOME_CAMPO, 'Código' AS NOME_CAPTION, 1 AS TIPO_CAMPO, 10 AS TAMANHO_CAMPO, 1 AS ORDEM, 0 AS EDITAVEL, 1 AS OBRIGATORIO, 'INT' AS TIPO, NULL AS DBTAMANHO, 1 AS VISIVEL
+          UNION ALL SELECT 'ZTABELAS', 'NOME', 'Nome', 1, 100, 2, 1, 1, 'VARCHAR', '100', 1
+          UNION ALL SELECT 'ZTABELAS', 'DESCRICAO', 'Descrição', 1, 200, 3, 1, 0, 'VARCHAR', '200', 1
+          UNION ALL SELECT 'ZTABELAS', 'CONTROLA_LOG', 'Controla log', 3, 1, 4, 1, 0, 'BIT', NULL, 1
+          UNION ALL SELECT 'ZTABELAS', 'DATA_CRIACAO', 'Data de criação', 10, 10, 5, 0, 0, 'DATETIME', NULL, 0
+          UNION ALL SELECT 'ZTABELAS', 'FILTRO', 'Filtro', 1, 500, 6, 1, 0, 'VARCHAR', '500', 0
+          UNION ALL SELECT 'ZCAMPOS', 'COD', 'Código', 1, 10, 1, 0, 1, 'INT', NULL, 1
+          UNION ALL SELECT 'ZCAMPOS', 'NOME_CAMPO', 'Nome do campo', 1, 100, 2, 1, 1, 'VARCHAR', '100', 1
+          UNION ALL SELECT 'ZCAMPOS', 'COD_TABELA', 'Tabela', 2, 10, 3, 1, 1, 'INT', NULL, 1
+          UNION ALL SELECT 'ZCAMPOS', 'NOME_CAPTION', 'Título', 1, 100, 4, 1, 0, 'VARCHAR', '100', 1
+          UNION ALL SELECT 'ZCAMPOS', 'TIPO_CAMPO', 'Tipo do campo', 2, 10, 5, 1, 1, 'INT', NULL, 1
+          UNION ALL SELECT 'ZCAMPOS', 'ORDEM', 'Ordem', 1, 10, 6, 1, 0, 'INT', NULL, 1
+          UNION ALL SELECT 'ZCAMPOS', 'VISIVEL', 'Visível', 3, 1, 7, 1, 0, 'BIT', NULL, 1
+          UNION ALL SELECT 'ZCAMPOS', 'DBTIPO', 'Tipo de dado', 2, 10, 8, 1, 1, 'INT', NULL, 1
+          UNION ALL SELECT 'ZCAMPOS', 'DBTAMANHO', 'Tamanho', 1, 20, 9, 1, 0, 'VARCHAR', '20', 1
+          UNION ALL SELECT 'ZCAMPOS', 'TABELA_REL', 'Tabela relacionada', 2, 10, 10, 1, 0, 'INT', NULL, 1
+          UNION ALL SELECT 'ZCAMPOS', 'CHAVE_UNICA', 'Chave única', 3, 1, 11, 1, 0, 'BIT', NULL, 1
+          UNION ALL SELECT 'ZCAMPOS', 'TAMANHO_CAMPO', 'Tamanho na tela', 1, 10, 12, 1, 0, 'INT', NULL, 0
+          UNION ALL SELECT 'ZCAMPOS', 'ESTILO', 'Estilo', 1, 200, 13, 1, 0, 'VARCHAR', '200', 0
+          UNION ALL SELECT 'ZCAMPOS', 'EDITAVEL', 'Editável', 3, 1, 14, 1, 0, 'BIT', NULL, 0
+          UNION ALL SELECT 'ZCAMPOS', 'OBRIGATORIO', 'Obrigatório', 3, 1, 15, 1, 0, 'BIT', NULL, 0
+          UNION ALL SELECT 'ZCAMPOS', 'CAMPO_REL', 'Campo relacionado', 2, 10, 16, 1, 0, 'INT', NULL, 0
+          UNION ALL SELECT 'ZCAMPOS', 'FILTRO_RELACAO', 'Filtro da relação', 1, 500, 17, 1, 0, 'VARCHAR', '500', 0
+          UNION ALL SELECT 'ZCAMPOS', 'PARAMETRO_FILTRO', 'Parâmetro do filtro', 1, 200, 18, 1, 0, 'VARCHAR', '200', 0
+          UNION ALL SELECT 'ZCAMPOS', 'CAMPO_ATUALIZAR', 'Campo a atualizar', 2, 10, 19, 1, 0, 'INT', NULL, 0
+          UNION ALL SELECT 'ZCAMPOS', 'ID_ENUM', 'Enumeração', 2, 10, 20, 1, 0, 'INT', NULL, 0
+          UNION ALL SELECT 'ZCAMPOS', 'MASCARA', 'Máscara', 2, 10, 21, 1, 0, 'INT', NULL, 0
+          UNION ALL SELECT 'ZCAMPOS', 'EXIBIR_FILTRO', 'Exibir no filtro', 3, 1, 22, 1, 0, 'BIT', NULL, 0
+          UNION ALL SELECT 'ZCAMPOS', 'PESQUISAVEL', 'Pesquisável', 3, 1, 23, 1, 0, 'BIT', NULL, 0
+          UNION ALL SELECT 'ZCAMPOS', 'EXPORTAR', 'Exportar', 3, 1, 24, 1, 0, 'BIT', NULL, 0
+          UNION ALL SELECT 'ZCAMPOS', 'FICHA', 'Aba', 2, 10, 25, 1, 0, 'INT', NULL, 0
+          UNION ALL SELECT 'ZCAMPOS', 'HELP', 'Ajuda', 1, 500, 26, 1, 0, 'VARCHAR', '500', 0) AS C
     JOIN ZTABELAS T ON T.NOME = C.TABELA
     JOIN ZTIPOS_DADOS TD ON TD.NOME = C.TIPO
     JOIN ZFICHA_TAB_CAMPOS F ON F.COD_TABELA = T.COD
+    ORDER BY T.COD, C.ORDEM
 GO
 
 -- expenses read month by month (Despesa.Get_Despesas)

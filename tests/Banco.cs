@@ -3,6 +3,7 @@ using System.Configuration;
 using System.Data.SqlClient;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using Npgsql;
 using SqlServer;
 using Xunit;
@@ -19,23 +20,23 @@ namespace Classes.Tests
         readonly Servidor servidor;
         readonly string nome = "classes_teste_" + Guid.NewGuid().ToString("N").Substring(0, 12);
 
-        public Banco()
+        public Banco() : this("Classes.sql", "Dados.sql")
         {
-            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("pt-BR");
-            Executar("CREATE DATABASE " + nome);
-            servidor = Servidor.Iniciar(0, Postgres + ";Database=" + nome, new[]
-            {
-                Path.Combine(AppContext.BaseDirectory, "Classes.sql"),
-                Path.Combine(AppContext.BaseDirectory, "Dados.sql")
-            });
-            ConString = "Data Source=127.0.0.1," + servidor.Porta + ";Initial Catalog=GERADOR;User ID=gerador;Password=gerador;Encrypt=False";
-
             var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
             const string chave = "Classes.Properties.Settings.TESTEConnectionString";
             config.ConnectionStrings.ConnectionStrings.Remove(chave);
             config.ConnectionStrings.ConnectionStrings.Add(new ConnectionStringSettings(chave, ConString, "System.Data.SqlClient"));
             config.Save(ConfigurationSaveMode.Modified);
             ConfigurationManager.RefreshSection("connectionStrings");
+        }
+
+        /// <summary>A database of its own with only the given scripts, as a new user starts one; the default connection stays.</summary>
+        internal Banco(params string[] scripts)
+        {
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("pt-BR");
+            Executar("CREATE DATABASE " + nome);
+            servidor = Servidor.Iniciar(0, Postgres + ";Database=" + nome, scripts.Select(s => Path.Combine(AppContext.BaseDirectory, s)).ToArray());
+            ConString = "Data Source=127.0.0.1," + servidor.Porta + ";Initial Catalog=GERADOR;User ID=gerador;Password=gerador;Encrypt=False";
         }
 
         /// <summary>A value read straight from the database, to check what a job wrote.</summary>

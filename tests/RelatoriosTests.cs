@@ -29,7 +29,7 @@ namespace Classes.Tests
             Assert.Equal("V_CLIENTES", rel.VISAOBD);
             var parametro = Assert.Single(rel.PARAMETROS);
             Assert.Equal("@CIDADE", parametro.PARAMETRO);
-            Assert.Equal(17, parametro.CAMPO_REL);
+            Assert.Equal(34, parametro.CAMPO_REL);
             Assert.Empty(new ParametroRPT().Get_ParametrosRPT(banco.ConString, "RELATORIO = 2"));
         }
 

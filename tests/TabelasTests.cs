@@ -66,6 +66,15 @@ namespace Classes.Tests
             Assert.Equal("1500,50", dados.Single(d => d.NOME_CAMPO == "LIMITE").VALOR);
             Assert.Equal("True", dados.Single(d => d.NOME_CAMPO == "ATIVO").VALOR);
             Assert.Equal("BIT", dados.Single(d => d.NOME_CAMPO == "ATIVO").DBTIPO);
+
+            // the generator's own metadata reads as records too; its hidden columns stay out of the form
+            Assert.Equal(new[] { "COD", "NOME", "DESCRICAO", "CONTROLA_LOG" }, new campos_dados().Get_Campos("ZTABELAS", banco.ConString).Select(c => c.NOME_CAMPO).ToArray());
+            var tabela = new campos_dados().Get_Dados("ZTABELAS", 5, banco.ConString);
+            Assert.Equal("CLIENTES", tabela.Single(d => d.NOME_CAMPO == "NOME").VALOR);
+            Assert.Equal("DATETIME", tabela.Single(d => d.NOME_CAMPO == "DATA_CRIACAO").DBTIPO);
+            var campo = new campos_dados().Get_Dados("ZCAMPOS", 37, banco.ConString);
+            Assert.Equal("34", campo.Single(d => d.NOME_CAMPO == "CAMPO_REL").VALOR);
+            Assert.Equal(2, campo.Single(d => d.NOME_CAMPO == "CAMPO_REL").TIPO_CAMPO);
         }
 
         [Fact]

@@ -45,12 +45,12 @@ namespace Classes.Tests
         [Fact]
         public void Metadados_de_campos()
         {
-            Assert.Equal("LIMITE", new campo_tela().Get_campoByCod(21, banco.ConString).NOME_CAMPO);
+            Assert.Equal("LIMITE", new campo_tela().Get_campoByCod(38, banco.ConString).NOME_CAMPO);
 
             var cidade = new campo_tela().Get_campoByNome("CIDADE", "CLIENTES", banco.ConString);
-            Assert.Equal(20, cidade.COD);
+            Assert.Equal(37, cidade.COD);
             Assert.Equal(4, cidade.TABELA_REL);
-            Assert.Equal(17, cidade.CAMPO_REL);
+            Assert.Equal(34, cidade.CAMPO_REL);
             Assert.Equal(2, cidade.TIPO_CAMPO);
 
             var grade = new campo_tela().Get_allcamposFiltro("CLIENTES", "GRID", banco.ConString);
@@ -67,18 +67,18 @@ namespace Classes.Tests
         [Fact]
         public void Valores_do_campo_relacionado_com_e_sem_filtro()
         {
-            var todos = new valores_relacionamento().Get_Relacionamentos(4, 17, "", banco.ConString);
+            var todos = new valores_relacionamento().Get_Relacionamentos(4, 34, "", banco.ConString);
             Assert.Equal(new[] { "Olinda", "Recife" }, todos.Select(v => v.TEXTO).ToArray());
             Assert.Equal(new[] { 2, 1 }, todos.Select(v => v.VALOR).ToArray());
-            var filtrado = new valores_relacionamento().Get_Relacionamentos(4, 17, "CIDADES.COD = 1", banco.ConString);
+            var filtrado = new valores_relacionamento().Get_Relacionamentos(4, 34, "CIDADES.COD = 1", banco.ConString);
             Assert.Equal("Recife", Assert.Single(filtrado).TEXTO);
-            Assert.Equal(2, new valores_relacionamento().Get_Relacionamentos(4, 17, "COD = @CIDADE", banco.ConString).Count);
+            Assert.Equal(2, new valores_relacionamento().Get_Relacionamentos(4, 34, "COD = @CIDADE", banco.ConString).Count);
         }
 
         [Fact]
         public void Eventos_do_campo_com_itens_de_retorno()
         {
-            var evento = Assert.Single(new EventoCampo().Get_allEventos("20", banco.ConString));
+            var evento = Assert.Single(new EventoCampo().Get_allEventos("37", banco.ConString));
             Assert.Equal("F_LIMITE_CIDADE", evento.NOMEVIEW);
             Assert.Equal("CLIENTES", evento.NOME_TABELA);
             Assert.Equal("CIDADE", evento.NOME_CAMPO);
@@ -88,13 +88,13 @@ namespace Classes.Tests
             Assert.Equal("LIMITE", item.NOME_CAMPO);
             Assert.Equal("CLIENTES", item.NOME_TABELA);
             Assert.Equal("LIMITE", item.VARIAVEL_RETORNO);
-            Assert.Empty(new EventoCampo().Get_allEventos("21", banco.ConString));
+            Assert.Empty(new EventoCampo().Get_allEventos("38", banco.ConString));
         }
 
         [Fact]
         public void Eventos_javascript_do_campo()
         {
-            var js = Assert.Single(new eventoJsCampo().GetEventosJs(21, banco.ConString));
+            var js = Assert.Single(new eventoJsCampo().GetEventosJs(38, banco.ConString));
             Assert.Equal("onblur", js.ATRIBUTO);
             Assert.Equal("formatarMoeda(this)", js.PARAMETROS);
             Assert.Equal(5, js.TABELA);
@@ -147,12 +147,24 @@ namespace Classes.Tests
             Assert.Equal("Financeiro", financeiro[0].NOME_FICHA);
             Assert.Equal(5, financeiro[0].MASCARA);
             Assert.False(financeiro[0].POSSUIEVENTO);
+
+            // a new database, no web-service binding: NOME of ZTABELAS has two events, the other fields none
+            using (var novo = new Banco("Classes.sql"))
+            {
+                novo.Valor(@"INSERT INTO ZEVENTOS_CAMPOS (TABELA, CAMPO) SELECT COD_TABELA, COD FROM ZCAMPOS WHERE COD_TABELA = 1 AND NOME_CAMPO = 'NOME'
+                             INSERT INTO ZEVENTOS_CAMPOS (TABELA, CAMPO) SELECT TABELA, CAMPO FROM ZEVENTOS_CAMPOS");
+                foreach (var lista in new[] { new campo_tela().Get_allcampos(1, novo.ConString), new campo_tela().Get_allcamposByFicha(1, 1, novo.ConString) })
+                {
+                    Assert.Equal(new[] { "COD", "NOME", "DESCRICAO", "CONTROLA_LOG", "DATA_CRIACAO", "FILTRO" }, lista.Select(c => c.NOME_CAMPO).ToArray());
+                    Assert.Equal(new[] { false, true, false, false, false, false }, lista.Select(c => c.POSSUIEVENTO).ToArray());
+                }
+            }
         }
 
         [Fact]
         public void Executa_funcao_de_tabela_funcao_escalar_e_procedimento_do_evento()
         {
-            var evento = new EventoCampo().Get_allEventos("20", banco.ConString)[0];
+            var evento = new EventoCampo().Get_allEventos("37", banco.ConString)[0];
             evento.ExecutaEvento("F_LIMITE_CIDADE(1)", banco.ConString);
             Assert.Equal("1", evento.DADOSRETORNO.Single(d => d.NOME_CAMPO == "CLIENTES").VALOR);
 

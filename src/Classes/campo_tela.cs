@@ -296,10 +296,9 @@ namespace Classes
                 cmd.Connection = conn.Conexao;
                 cmd.CommandText = @"IF  EXISTS (SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(N'[dbo].[ZEVENTOS_CAMPOS]') AND type in (N'U'))
                                     SELECT C.*, T.Nome AS NOME_TABELA_REL, CR.NOME_CAMPO AS NOME_CAMPO_REL,
-                                    CONVERT(BIT, (SELECT TOP 1 1 FROM ZEVENTOS_CAMPOS AS EV,ZWEBSERVICE_TELA AS WS WHERE C.COD= EV.CAMPO OR WS.EXEC_CAMPO = C.COD  ))AS POSSUIEVENTO
+                                    CONVERT(BIT, (SELECT 1 FROM ZEVENTOS_CAMPOS AS EV WHERE C.COD= EV.CAMPO UNION SELECT 1 FROM ZWEBSERVICE_TELA AS WS WHERE WS.EXEC_CAMPO = C.COD))AS POSSUIEVENTO
                                     FROM ZCAMPOS AS C 
                                     LEFT JOIN ZTABELAS AS T ON C.TABELA_REL = T.Cod
-                                    LEFT JOIN ZEVENTOS_CAMPOS AS EV ON C.COD = EV.CAMPO
                                     LEFT JOIN ZCAMPOS AS CR ON C.CAMPO_REL = CR.COD
                                     WHERE C.COD_TABELA = @COD_TABELA ORDER BY C.ORDEM
                                 ELSE
@@ -350,7 +349,7 @@ namespace Classes
                 cmd.Connection = conn.Conexao;
                 cmd.CommandText = String.Format(@"IF  EXISTS (SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(N'[dbo].[ZEVENTOS_CAMPOS]') AND type in (N'U'))
                                         SELECT C.*,F.NOME AS NOME_FICHA, T.NOME AS NOME_TABELA_REL, CR.NOME_CAMPO AS NOME_CAMPO_REL,
-                                        CONVERT(BIT, (SELECT TOP 1 1 FROM ZEVENTOS_CAMPOS AS EV,ZWEBSERVICE_TELA AS WS WHERE C.COD= EV.CAMPO OR WS.EXEC_CAMPO = C.COD  ))AS POSSUIEVENTO
+                                        CONVERT(BIT, (SELECT 1 FROM ZEVENTOS_CAMPOS AS EV WHERE C.COD= EV.CAMPO UNION SELECT 1 FROM ZWEBSERVICE_TELA AS WS WHERE WS.EXEC_CAMPO = C.COD))AS POSSUIEVENTO
 	                                    FROM ZCAMPOS AS C 
 	                                    LEFT JOIN ZTABELAS AS T ON C.TABELA_REL = T.Cod
 	                                    LEFT JOIN ZCAMPOS AS CR ON C.CAMPO_REL = CR.COD
