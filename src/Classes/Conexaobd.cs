@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
+using System.Text;
 using System.Net.Mail;
 using System.Reflection;
 using System.Data.SqlClient;
@@ -44,8 +45,9 @@ namespace Classes
                 Conexao.ConnectionString = ConnectionString;
                 Conexao.Open();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                throw new Exception(ex.Message);
             }
         }
 
@@ -64,7 +66,7 @@ namespace Classes
             SqlCommand cmd = new SqlCommand("", Conexao, transaction);
             try
             {   
-                cmd.CommandText = "CREATE TABLE dbo." + tabela.NOME + " (COD INT NOT NULL IDENTITY (1, 1)) ON [PRIMARY]";
+                cmd.CommandText = "CREATE TABLE dbo." + tabela.NOME + " (COD INT NOT NULL" + (tabela.CAMPOS.Exists(c => c.AUTO_INCREMENTO) ? "" : " IDENTITY (1, 1)") + ") ON [PRIMARY]";
                 cmd.ExecuteNonQuery();
                 cmd.CommandText = "ALTER TABLE dbo." + tabela.NOME + " ADD CONSTRAINT PK_" + tabela.NOME + " PRIMARY KEY CLUSTERED (COD) WITH( STATISTICS_NORECOMPUTE = OFF, IGNORE_DUP_KEY = OFF, ALLOW_ROW_LOCKS = ON, ALLOW_PAGE_LOCKS = ON) ON [PRIMARY] ";
                 cmd.ExecuteNonQuery();                
@@ -113,8 +115,10 @@ namespace Classes
             {
                 da.Fill(ds, "tabela");
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                throw new Exception(ex.Message);
+            }
             return ds;
         }
 
@@ -174,6 +178,45 @@ namespace Classes
                 Desconectar();
             }
             return L;
+        }
+
+        /// <summary>
+        /// Passa os argumentos de uma chamada como "FUNCAO(1,'texto')" ao comando como parâmetros;
+        /// devolve "FUNCAO(@P0,@P1)", ou "FUNCAO @P0,@P1" para um procedimento
+        /// </summary>
+        internal static string Chamada(SqlCommand comando, string chamada, bool procedimento = false)
+        {
+            int abre = chamada.IndexOf('(');
+            if (abre < 0)
+                return chamada;
+            string argumentos = chamada.Substring(abre + 1, chamada.LastIndexOf(')') - abre - 1);
+            List<string> nomes = new List<string>();
+            StringBuilder valor = new StringBuilder();
+            bool aspas = false, texto = false;
+            for (int i = 0; argumentos.Trim().Length > 0 && i <= argumentos.Length; i++)
+            {
+                char c = i < argumentos.Length ? argumentos[i] : ',';
+                if (c == '\'' && aspas && i + 1 < argumentos.Length && argumentos[i + 1] == '\'')
+                    valor.Append(argumentos[++i]);
+                else if (c == '\'')
+                {
+                    aspas = !aspas;
+                    if (aspas)
+                        valor.Clear();//o N de N'texto'
+                    texto = true;
+                }
+                else if (c == ',' && !aspas)
+                {
+                    nomes.Add("@P" + nomes.Count);
+                    comando.Parameters.AddWithValue(nomes[nomes.Count - 1], !texto && valor.ToString().ToUpper().Equals("NULL") ? (object)DBNull.Value : valor.ToString());
+                    valor.Clear();
+                    texto = false;
+                }
+                else if (aspas || !char.IsWhiteSpace(c))
+                    valor.Append(c);
+            }
+            string lista = string.Join(",", nomes);
+            return chamada.Substring(0, abre).Trim() + (procedimento ? " " + lista : "(" + lista + ")");
         }
     }
 }

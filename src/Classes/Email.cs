@@ -173,7 +173,7 @@ namespace Classes
         {
 
 
-            SmtpClient smtpMail = new SmtpClient(HOST_SMTP, PORTA);
+            using SmtpClient smtpMail = new SmtpClient(HOST_SMTP, PORTA);
             
             smtpMail.EnableSsl= SSL;
             smtpMail.UseDefaultCredentials = false;
@@ -183,7 +183,7 @@ namespace Classes
             smtpMail.DeliveryMethod = SmtpDeliveryMethod.Network;
 
 
-            MailMessage mailMessage = new MailMessage();
+            using MailMessage mailMessage = new MailMessage();
             mailMessage.Sender = new MailAddress(EMAIL, APELIDO);
             mailMessage.From = new MailAddress(EMAIL, APELIDO);
             

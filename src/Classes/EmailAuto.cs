@@ -236,7 +236,7 @@ namespace Classes
                 sqlc.Connection = c.Conexao;
                 
                 sqlc.CommandText = "INSERT INTO ZLOGERROMAIL (DATA,ERRO,HORA) VALUES (@DATA,@ERRO,@HORA)";
-                sqlc.Parameters.AddWithValue("@DATA", DateTime.Now.ToShortDateString());
+                sqlc.Parameters.AddWithValue("@DATA", DateTime.Now.Date);
                 sqlc.Parameters.AddWithValue("@ERRO", erro.Replace("'",""));
                 sqlc.Parameters.AddWithValue("@HORA", DateTime.Now.TimeOfDay.ToString(@"hh\:mm"));
                 c.Conectar();

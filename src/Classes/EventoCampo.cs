@@ -187,13 +187,13 @@ namespace Classes
                 if (TP_FUNCAO == tipo_funcao.Consulta)
                 {
                     if (TIPO_RETORNO.Equals("TABLE"))
-                        sqlc.CommandText = string.Format("SELECT TOP 1 * FROM {0}", Evento);
+                        sqlc.CommandText = string.Format("SELECT TOP 1 * FROM {0}", Conexaobd.Chamada(sqlc, Evento));
                     else
-                        sqlc.CommandText = string.Format("SELECT {0}", Evento);
+                        sqlc.CommandText = string.Format("SELECT {0}", Conexaobd.Chamada(sqlc, Evento));
                 }
                 else
                 {
-                    sqlc.CommandText = string.Format("EXEC {0} ",Evento.Replace('(',' ').Replace(')',' '));
+                    sqlc.CommandText = string.Format("EXEC {0} ",Conexaobd.Chamada(sqlc, Evento, true));
                 }
 
                 

@@ -245,17 +245,17 @@ namespace Classes
                 {
                     if (TIPO_RETORNO.Equals("TABLE"))
                     {
-                         comando.CommandText = string.Format("SELECT TOP 1 * FROM {0}",Evento);
+                         comando.CommandText = string.Format("SELECT TOP 1 * FROM {0}",Conexaobd.Chamada(comando, Evento));
 
                     }
                     else//consulta escalar tem return
                     {
-                        comando.CommandText = string.Format("SELECT dbo.{0}", Evento);
+                        comando.CommandText = string.Format("SELECT dbo.{0}", Conexaobd.Chamada(comando, Evento));
                     }
                 }
                 else
                 {
-                    comando.CommandText = string.Format("EXEC {0} ", Evento.Replace('(',' ').Replace(')',' '));
+                    comando.CommandText = string.Format("EXEC {0} ", Conexaobd.Chamada(comando, Evento, true));
                 }
                     
                 

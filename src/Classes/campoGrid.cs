@@ -65,9 +65,9 @@ namespace Classes
                 cmd.Parameters.AddWithValue("@NOME_CAMPO", campo.NOME_CAMPO ?? "");
                 c.Conectar();
                 dr = cmd.ExecuteReader();
-                dr.Read();
-                campo.TIPO_CAMPO = (int)dr[0];
-                campo.DBTIPO = dr[1] != null ? dr[1].ToString() : "";
+                bool achou = dr.Read();
+                campo.TIPO_CAMPO = achou ? dr[0] as int? : null;
+                campo.DBTIPO = achou && dr[1] != null ? dr[1].ToString() : "";
             }
             catch (Exception ex)
             {
@@ -214,32 +214,26 @@ namespace Classes
                     sql = sql.Remove(sql.Length - 1);
                     sql_values = sql_values.Remove(sql_values.Length - 1);
 
-                    cmd.CommandText = string.Format("INSERT INTO {0} ({1}) VALUES ({2}) ", tabela, sql, sql_values);
-                    cmd.ExecuteNonQuery();
+                    cmd.CommandText = string.Format("INSERT INTO {0} ({1}) VALUES ({2}) SELECT SCOPE_IDENTITY()", tabela, sql, sql_values);
+                    cod = Convert.ToInt32(cmd.ExecuteScalar());
 
                     if (tabela.ToUpper().Equals("ZTABELAS"))
                     {
-                        cmd.CommandText = "SELECT IDENT_CURRENT('ZTABELAS')";
-                        int codtabela = 0;
-                        int.TryParse(cmd.ExecuteScalar().ToString(), out codtabela);
+                        int codtabela = cod;
 
                         string Nometabela = dados.Where(d => d.NOME_CAMPO.ToUpper().Equals("NOME")).SingleOrDefault().VALOR;
 
                         cmd.CommandText = string.Format(@"CREATE TABLE {0} 
                                                                (COD INT IDENTITY (1, 1) NOT NULL,
-                                                                CONSTRAINT [PK_{0}] PRIMARY KEY CLUSTERED 
+                                                                CONSTRAINT {2} PRIMARY KEY CLUSTERED 
                                                                 ( [COD] ASC )WITH (PAD_INDEX  = OFF, STATISTICS_NORECOMPUTE  = OFF, 
                                                                 IGNORE_DUP_KEY  = OFF, ALLOW_ROW_LOCKS  = ON, ALLOW_PAGE_LOCKS  = ON) {1}
-                                                                ) {1}", Nometabela.ToUpper(), Azure ? "" : "ON[PRIMARY]");
+                                                                ) {1}", Classes.tabela.Delimitar(Nometabela.ToUpper()), Azure ? "" : "ON[PRIMARY]", Classes.tabela.Delimitar("PK_" + Nometabela.ToUpper()));
                         cmd.ExecuteNonQuery();
 
                         cmd.CommandText = string.Format(@"INSERT INTO ZFICHA_TAB_CAMPOS (COD_TABELA,NOME,ORDEM)
-                                                                VALUES ({0},'Geral', 1)", codtabela);
-                        cmd.ExecuteNonQuery();
-
-                        cmd.CommandText = "SELECT IDENT_CURRENT('ZFICHA_TAB_CAMPOS')";
-                        int ficha = 0;
-                        int.TryParse(cmd.ExecuteScalar().ToString(), out ficha);
+                                                                VALUES ({0},'Geral', 1) SELECT SCOPE_IDENTITY()", codtabela);
+                        int ficha = Convert.ToInt32(cmd.ExecuteScalar());
 
                         cmd.CommandText = string.Format(@"INSERT INTO ZCAMPOS 
                                                 (NOME_CAMPO,COD_TABELA,TIPO_CAMPO,TAMANHO_CAMPO,ORDEM,EDITAVEL,
@@ -262,13 +256,13 @@ namespace Classes
 
                         if (!String.IsNullOrEmpty(dbtamanho))
                         {
-                            tipo_dado += string.Format("({0})", dbtamanho);
+                            tipo_dado += string.Format("({0})", dbtamanho == "MAX" ? dbtamanho : string.Join(",", dbtamanho.Split(',').Select(int.Parse)));
                         }
                         int codtb = 0;
                         int.TryParse(dados.Where(d => d.NOME_CAMPO.ToUpper().Equals("COD_TABELA")).SingleOrDefault().VALOR, out codtb);
                         string nometabela = new tabela().Get_tabelaByCod(codtb, conString).NOME.ToUpper();
 
-                        cmd.CommandText = string.Format("ALTER TABLE {0} ADD {1} {2} NULL", nometabela, tipocampo, tipo_dado);
+                        cmd.CommandText = string.Format("ALTER TABLE {0} ADD {1} {2} NULL", Classes.tabela.Delimitar(nometabela), Classes.tabela.Delimitar(tipocampo), tipo_dado);
                         cmd.ExecuteNonQuery();
 
                         if (codrel > 0)
@@ -281,8 +275,6 @@ namespace Classes
                             new relacionamento().AddConstraintUnique(ref cmd, nometabela, tipocampo);
                         }
                     }
-                    cmd.CommandText = string.Format("SELECT MAX(COD) FROM {0} ", tabela);
-                    cod = (int)cmd.ExecuteScalar(); ;
                 }
                 else
                 {
@@ -382,13 +374,14 @@ namespace Classes
                     int codtabela = cod;
 
                     string nometabela = dados.Where(d => d.NOME_CAMPO.ToUpper().Equals("NOME")).SingleOrDefault().VALOR;
+                    string gatilho = Classes.tabela.Delimitar("LOG_" + nometabela);
                     if (controlalog)
                     {
 
-                        string triggerSql = @"IF NOT EXISTS (SELECT * FROM sys.triggers WHERE object_id = OBJECT_ID(N'[LOG_{0}]'))
+                        string triggerSql = @"IF NOT EXISTS (SELECT * FROM sys.triggers WHERE object_id = OBJECT_ID(N'{2}'))
                                                   BEGIN
                                                     IF NOT EXISTS (SELECT 1 FROM INFORMATION_SCHEMA.COLUMNS C 
-                                                        WHERE TABLE_NAME = '{0}' AND COLUMN_NAME = 'ID_USER')
+                                                        WHERE TABLE_NAME = '{3}' AND COLUMN_NAME = 'ID_USER')
                                                         BEGIN
                                                             ALTER TABLE {0} ADD ID_USER INT NULL
                                                             
@@ -397,7 +390,7 @@ namespace Classes
                                                             
                                                         END   
                                                     EXEC sp_executesql @statement = N'
-                                                    CREATE TRIGGER [LOG_{0}] ON [{0}]
+                                                    CREATE TRIGGER {2} ON {4}
                                                     AFTER INSERT,UPDATE,DELETE
                                                     AS
                                                     Declare
@@ -411,7 +404,7 @@ namespace Classes
                                                     @INSERT BIT,
                                                     @DELETE BIT
                                                     Begin
-	                                                    SET @TABELA = ''{0}''
+	                                                    SET @TABELA = ''{5}''
 	 
 	                                                    SELECT @INSERT= CASE WHEN EXISTS(SELECT COD FROM INSERTED) THEN 1 ELSE 0 END 
 	                                                    SELECT @DELETE= CASE WHEN EXISTS(SELECT COD FROM DELETED) THEN 1 ELSE 0 END 
@@ -445,13 +438,14 @@ namespace Classes
                                                     END
                                                     '
                                                 END";
-                        cmd.CommandText = string.Format(triggerSql, nometabela, codtabela);
+                        cmd.CommandText = string.Format(triggerSql, Classes.tabela.Delimitar(nometabela), codtabela, gatilho.Replace("'", "''"),
+                            nometabela.Replace("'", "''"), Classes.tabela.Delimitar(nometabela).Replace("'", "''"), nometabela.Replace("'", "''''"));
                         cmd.ExecuteNonQuery();
                     }
                     else
                     {
-                        cmd.CommandText = string.Format(@"IF  EXISTS (SELECT * FROM sys.triggers WHERE object_id = OBJECT_ID(N'[LOG_{0}]'))
-                                                        DROP TRIGGER [LOG_{0}]", nometabela);
+                        cmd.CommandText = string.Format(@"IF  EXISTS (SELECT * FROM sys.triggers WHERE object_id = OBJECT_ID(N'{1}'))
+                                                        DROP TRIGGER {0}", gatilho, gatilho.Replace("'", "''"));
                         cmd.ExecuteNonQuery();
                     }
 
@@ -484,7 +478,7 @@ namespace Classes
             SqlCommand cmd = new SqlCommand("", c.Conexao, trans);
             try
             {
-                cmd.CommandText = "INSERT INTO ZARQUIVOS (NOME,TIPO,TAMANHO,DATAUPLOAD,ARQUIVO) VALUES (@NOME,@TIPO,@TAMANHO,@DATAUPLOAD,@ARQUIVO)";
+                cmd.CommandText = "INSERT INTO ZARQUIVOS (NOME,TIPO,TAMANHO,DATAUPLOAD,ARQUIVO) VALUES (@NOME,@TIPO,@TAMANHO,@DATAUPLOAD,@ARQUIVO) SELECT SCOPE_IDENTITY()";
 
                 cmd.Parameters.AddWithValue("@NOME", nome);
                 cmd.Parameters.AddWithValue("@TIPO", tipo);
@@ -492,10 +486,7 @@ namespace Classes
                 cmd.Parameters.AddWithValue("@DATAUPLOAD", Data);
                 cmd.Parameters.AddWithValue("@ARQUIVO", imageBytes);
 
-                cmd.ExecuteNonQuery();
-                cmd.CommandText = string.Format(@"SELECT MAX(COD) FROM ZARQUIVOS ");
-
-                cod = (int)cmd.ExecuteScalar(); ;
+                cod = Convert.ToInt32(cmd.ExecuteScalar());
 
                 trans.Commit();
 
@@ -564,7 +555,7 @@ namespace Classes
                 {
                     cmd.CommandText = string.Format("SELECT NOME FROM ZTABELAS WHERE COD = {0}", cod);
                     string nometabela = cmd.ExecuteScalar().ToString();
-                    cmd.CommandText = string.Format("DROP TABLE {0} ", nometabela);
+                    cmd.CommandText = string.Format("DROP TABLE {0} ", Classes.tabela.Delimitar(nometabela));
                     cmd.ExecuteNonQuery();
 
                     //excluir campos
@@ -584,7 +575,7 @@ namespace Classes
                                                         WHERE C.COD = {2} AND TB.COD = C.COD_TABELA", "ZTABELAS", "ZCAMPOS", cod);
                     string tabelacampo = cmd.ExecuteScalar().ToString();
 
-                    cmd.CommandText = string.Format("ALTER TABLE {0} DROP COLUMN {1}", tabelacampo, nomecampo);
+                    cmd.CommandText = string.Format("ALTER TABLE {0} DROP COLUMN {1}", Classes.tabela.Delimitar(tabelacampo), Classes.tabela.Delimitar(nomecampo));
                     cmd.ExecuteNonQuery();
                 }
 

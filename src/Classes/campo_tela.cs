@@ -212,7 +212,7 @@ namespace Classes
                     conn.ConnectionString = conString;
                 }
                 cmd.Connection = conn.Conexao;
-                cmd.CommandText = "SELECT NOME_CAMPO FROM ZCAMPOS WHERE COD = @COD";
+                cmd.CommandText = "SELECT * FROM ZCAMPOS WHERE COD = @COD";
                 cmd.Parameters.AddWithValue("@COD", cod_campo);
                 conn.Conectar();
 

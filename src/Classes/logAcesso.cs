@@ -80,11 +80,8 @@ namespace Classes
                     }
                     campos = campos.Remove(campos.Length - 1);
                     valores = valores.Remove(valores.Length - 1);
-                    comandos.CommandText = string.Format("INSERT INTO {0} ({1}) VALUES ({2}) ", tabela, campos,valores);
-                    comandos.ExecuteNonQuery();
-
-                    comandos.CommandText = string.Format("SELECT MAX(COD) FROM {0} ", tabela);
-                    result = (int)comandos.ExecuteScalar();
+                    comandos.CommandText = string.Format("INSERT INTO {0} ({1}) VALUES ({2}) SELECT SCOPE_IDENTITY()", tabela, campos,valores);
+                    result = Convert.ToInt32(comandos.ExecuteScalar());
 
                 }
                 transacao.Commit();

@@ -126,12 +126,13 @@ namespace Classes
             try
             {
                 string chaveEsTemp = string.Format("FK_{0}_{1}_{2}", tabela.Trim(), tabelaRel.Trim(), campo.Trim());//fk_origem_destino_campo
-                string script = @"IF OBJECT_ID(N'{3}') IS NULL
+                string script = @"IF OBJECT_ID(N'{4}') IS NULL
                                ALTER TABLE {0}  WITH CHECK ADD CONSTRAINT {3} FOREIGN KEY({2})
                                REFERENCES {1} (COD)                                            
                                ALTER TABLE {0} CHECK CONSTRAINT {3}";
 
-                comandos.CommandText = string.Format(script, tabela, tabelaRel, campo, chaveEsTemp);
+                comandos.CommandText = string.Format(script, Classes.tabela.Delimitar(tabela), Classes.tabela.Delimitar(tabelaRel), Classes.tabela.Delimitar(campo),
+                    Classes.tabela.Delimitar(chaveEsTemp), Classes.tabela.Delimitar(chaveEsTemp).Replace("'", "''"));
                 comandos.ExecuteNonQuery();
 
             }
@@ -176,10 +177,11 @@ namespace Classes
             try
             {
                 string chaveEsTemp = string.Format("UQ{0}_{1}", tabela,campo);
-                string script = @" IF OBJECT_ID(N'{1}') IS NULL
+                string script = @" IF OBJECT_ID(N'{3}') IS NULL
                                 ALTER TABLE {0} ADD CONSTRAINT {1} UNIQUE ({2})";
 
-                comandos.CommandText = string.Format(script, tabela, chaveEsTemp, campo);
+                comandos.CommandText = string.Format(script, Classes.tabela.Delimitar(tabela), Classes.tabela.Delimitar(chaveEsTemp), Classes.tabela.Delimitar(campo),
+                    Classes.tabela.Delimitar(chaveEsTemp).Replace("'", "''"));
                 comandos.ExecuteNonQuery();
 
             }
@@ -192,8 +194,8 @@ namespace Classes
         {
             try
             {
-                string script = string.Format(@"IF OBJECT_ID(N'{1}') IS NOT NULL
-                                            ALTER TABLE {0} DROP CONSTRAINT {1}", tabela, chave);
+                string script = string.Format(@"IF OBJECT_ID(N'{2}') IS NOT NULL
+                                            ALTER TABLE {0} DROP CONSTRAINT {1}", Classes.tabela.Delimitar(tabela), Classes.tabela.Delimitar(chave), Classes.tabela.Delimitar(chave).Replace("'", "''"));
                 comandos.CommandText = script;
                 comandos.ExecuteNonQuery();
 

@@ -35,9 +35,9 @@ CREATE OR REPLACE VIEW sys.ss_tipos (typname, xtype, max_length, precision, scal
   ('varchar', 167, -1, 0, 0), ('text', 167, -1, 0, 0), ('bpchar', 175, -1, 0, 0), ('numeric', 106, 17, 38, 0),
   ('float8', 62, 8, 53, 0), ('float4', 59, 4, 24, 0), ('timestamp', 61, 8, 23, 3), ('date', 40, 3, 10, 0),
   ('time', 41, 5, 16, 7), ('bytea', 165, -1, 0, 0);
-CREATE OR REPLACE VIEW sys.systypes (name, xtype) AS VALUES
+CREATE OR REPLACE VIEW sys.systypes (name, xtype, xusertype) AS SELECT n, x, x FROM (VALUES
   ('int', 56), ('smallint', 52), ('bigint', 127), ('bit', 104), ('varchar', 167), ('char', 175), ('decimal', 106),
-  ('float', 62), ('real', 59), ('datetime', 61), ('date', 40), ('time', 41), ('varbinary', 165);
+  ('float', 62), ('real', 59), ('datetime', 61), ('date', 40), ('time', 41), ('varbinary', 165)) AS v (n, x);
 
 CREATE OR REPLACE VIEW sys.columns AS
   SELECT a.attrelid::int AS object_id, upper(a.attname) AS name, a.attnum::int AS column_id,
@@ -78,6 +78,13 @@ BEGIN
   IF seq IS NULL THEN RETURN NULL; END IF;
   EXECUTE 'SELECT last_value FROM ' || seq INTO v;
   RETURN v;
+END $$;
+
+-- the last identity value this session made (the stand-in runs no trigger, so the session's is the batch's)
+CREATE OR REPLACE FUNCTION sys.scope_identity() RETURNS numeric LANGUAGE plpgsql AS $$
+BEGIN
+  RETURN lastval();
+EXCEPTION WHEN object_not_in_prerequisite_state THEN RETURN NULL;
 END $$;
 
 -- BIT is boolean here: compared with 0 and 1, and set with them

@@ -259,6 +259,9 @@ namespace SqlServer
                 return;
             }
             if (k.E("EXEC") || k.E("EXECUTE")) { Exec(t, r, tokenDone); return; }
+            if (k.E("ALTER") && t.Exists(x => x.E("IDENTITY")) && Convert.ToInt32(Comando("SELECT count(*) FROM sys.columns WHERE object_id = sys.object_id(@t) AND is_identity",
+                ("t", NomeObjeto(t, 2))).ExecuteScalar()) > 0)
+                throw new Exception("Multiple identity columns specified for table '" + NomeObjeto(t, 2) + "'. Only one identity column per table is allowed.");
 
             string sql = Traducao.ParaPostgres(Expandir(t));
             using (var cmd = new NpgsqlCommand(sql, pg, transacao))

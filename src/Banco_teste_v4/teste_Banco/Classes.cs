@@ -283,7 +283,7 @@ namespace Classes
             SqlCommand comandos = new SqlCommand("",conexao.Conexao,transacao);
             try
             {
-                comandos.CommandText="CREATE TABLE "+ Delimitar(tabela.NOME) +" (COD INT NOT NULL IDENTITY (1, 1)) ON [PRIMARY]";
+                comandos.CommandText="CREATE TABLE "+ Delimitar(tabela.NOME) +" (COD INT NOT NULL" + (tabela.CAMPOS.Exists(c => c.AUTO_INCREMENTO) ? "" : " IDENTITY (1, 1)") + ") ON [PRIMARY]";
                 comandos.ExecuteNonQuery();
                 foreach (campo campo in tabela.CAMPOS)
                 {
@@ -361,7 +361,7 @@ namespace Classes
                 conexao.Desconectar();
             }
         }
-        private static string Delimitar(string nome)
+        internal static string Delimitar(string nome)
         {
             return "[" + nome.Replace("]", "]]") + "]";
         }
@@ -401,7 +401,7 @@ namespace Classes
                 comandos.CommandText = "SELECT COLUNAS.NAME AS NOME_CAMPO,TIPOS.NAME AS NOME_TIPO,TAMANHO= CAST (CASE WHEN COLUNAS.SCALE =0 THEN ( COLUNAS.MAX_LENGTH )" +
                                        "ELSE (COLUNAS.PRECISION) END AS INT), CAST(COLUNAS.SCALE AS INT) AS CASAS_DECIMAIS ,PERMITIR_NULO= CAST(CASE WHEN COLUNAS.IS_NULLABLE =0 THEN 'False' ELSE 'True' END AS BIT)," +
                                        "AUTO_INCREMENTO= CAST(CASE WHEN COLUNAS.IS_IDENTITY =0 THEN 'False' ELSE 'True' END AS BIT)  FROM SYSOBJECTS AS TABELAS,SYS.COLUMNS AS COLUNAS,SYSTYPES AS TIPOS " +
-                                       "WHERE TABELAS.ID = COLUNAS.OBJECT_ID AND COLUNAS.USER_TYPE_ID = TIPOS.XTYPE AND TABELAS.NAME =@NOME_TABELA ";
+                                       "WHERE TABELAS.ID = COLUNAS.OBJECT_ID AND COLUNAS.USER_TYPE_ID = TIPOS.XUSERTYPE AND TABELAS.NAME =@NOME_TABELA ";
                 comandos.Parameters.AddWithValue("@NOME_TABELA", nome_tabela);
                 conexao.Conectar();
                 retorno = comandos.ExecuteReader();

@@ -762,7 +762,7 @@ namespace Classes
                 { Conexao.ConnectionString = conString; }
 
                 cmd.Connection = Conexao.Conexao;
-                cmd.CommandText = string.Format(@"SELECT * FROM {0}({1}) ", visao, parametros);
+                cmd.CommandText = string.Format(@"SELECT * FROM {0} ", Conexaobd.Chamada(cmd, visao + "(" + parametros + ")"));
 
                 Conexao.Conectar();
                 retorno = cmd.ExecuteReader();
@@ -772,7 +772,7 @@ namespace Classes
                     for (int i = 0; i < retorno.FieldCount; i++)
                     {
                         if (!string.IsNullOrEmpty(retorno[i].ToString()) && ObjTags.Exists(cr => cr.CAMPO.ToUpper().Equals(retorno.GetName(i).ToUpper())))
-                        { ObjTags.Find(cr => cr.CAMPO.ToUpper().Equals(retorno.GetName(i).ToUpper())).VALOR = retorno[i].ToString(); }
+                        { ObjTags.FindAll(cr => cr.CAMPO.ToUpper().Equals(retorno.GetName(i).ToUpper())).ForEach(cr => cr.VALOR = retorno[i].ToString()); }
                     }
                 }
             }

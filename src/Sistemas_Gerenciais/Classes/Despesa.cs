@@ -37,7 +37,7 @@ namespace Classes
             SqlCommand sqlc = new SqlCommand();
             List<Despesa> retVar = new List<Despesa>();
             Despesa mailAuto;
-            DateTime dataInicioComp = DateTime.Parse(string.Format("01/{0}", competencia));
+            DateTime dataInicioComp = DateTime.Parse(string.Format("01/{0}", competencia), new System.Globalization.CultureInfo("pt-BR"));
             DateTime dataFinalComp = dataInicioComp.AddMonths(1).AddDays(-1);
             try
             {
@@ -48,8 +48,10 @@ namespace Classes
 
                 sqlc.Connection = c.Conexao;
 
-                sqlc.CommandText = string.Format(@"SELECT * FROM GETDESPESAS('{0}','{1}') AS TB
-                                                    ORDER BY TB.DESCRICAO_DESPESA", dataInicioComp.ToShortDateString(), dataFinalComp.ToShortDateString());
+                sqlc.CommandText = @"SELECT * FROM GETDESPESAS(@INICIO,@FIM) AS TB
+                                                    ORDER BY TB.DESCRICAO_DESPESA";
+                sqlc.Parameters.AddWithValue("@INICIO", dataInicioComp);
+                sqlc.Parameters.AddWithValue("@FIM", dataFinalComp);
 
                 c.Conectar();
                 retorno = sqlc.ExecuteReader();

@@ -276,7 +276,7 @@ namespace Classes
                     con.ConnectionString = conString;
                 }
                 cmdSQL.Connection = con.Conexao;
-                cmdSQL.CommandText = string.Format(@"SELECT * FROM {0}({1}) ", NOME_FUNCAO, PARAM_FUNCAO);
+                cmdSQL.CommandText = string.Format(@"SELECT * FROM {0} ", Conexaobd.Chamada(cmdSQL, NOME_FUNCAO + "(" + PARAM_FUNCAO + ")"));
                 con.Conectar();
                 dr = cmdSQL.ExecuteReader();
                 while (dr.Read())
@@ -319,7 +319,7 @@ namespace Classes
                     con.ConnectionString = conString;
                 }
                 cmdSQL.Connection = con.Conexao;
-                cmdSQL.CommandText = string.Format(@"EXEC {0} {1} ", NOME_FUNCAO_RET, PARAM_FUNC_RET);
+                cmdSQL.CommandText = string.Format(@"EXEC {0} ", Conexaobd.Chamada(cmdSQL, NOME_FUNCAO_RET + "(" + PARAM_FUNC_RET + ")", true));
                 con.Conectar();
                 cmdSQL.ExecuteNonQuery();
 
@@ -354,18 +354,18 @@ namespace Classes
 
                     if (TIPO_RETORNO.Equals("TABLE"))
                     {
-                        cmdSQL.CommandText = string.Format(@"SELECT TOP 1 * FROM {0}{1}", Evento, Parans);
+                        cmdSQL.CommandText = string.Format(@"SELECT TOP 1 * FROM {0}", Conexaobd.Chamada(cmdSQL, Evento + Parans));
                     }
                     else
                     {
-                        cmdSQL.CommandText = string.Format(@"SELECT dbo.{0}{1}", Evento, Parans);
+                        cmdSQL.CommandText = string.Format(@"SELECT dbo.{0}", Conexaobd.Chamada(cmdSQL, Evento + Parans));
                     }
 
                 }
                 else
                 {
 
-                    cmdSQL.CommandText = string.Format(@"EXEC {0}{1} ", Evento.Replace('(', ' ').Replace(')', ' '), Parans);
+                    cmdSQL.CommandText = string.Format(@"EXEC {0} ", Conexaobd.Chamada(cmdSQL, Evento + Parans, true));
 
                 }
                 con.Conectar();
