@@ -62,8 +62,7 @@ namespace Classes.Tests
             Assert.False(mail.ExecProcedure(banco.ConString, "99"));
         }
 
-        /// <summary>Sends through an account row pointing at a netDumbster server of its own (the library leaves its
-        /// SmtpClient open, and netDumbster serves one connection at a time).</summary>
+        /// <summary>Sends through an account row pointing at a netDumbster server of its own.</summary>
         netDumbster.smtp.SmtpMessage Enviar(Action<Email> envio)
         {
             using (var smtp = netDumbster.smtp.SimpleSmtpServer.Start())

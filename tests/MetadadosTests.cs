@@ -55,6 +55,11 @@ namespace Classes.Tests
             Assert.Equal("Marcas", new tabela().Get_tabelaByName("MARCAS", banco.ConString).DESCRICAO);
             Assert.True(conexao.Criar_tabela(new tabela { NOME = "MODELOS", DESCRICAO = "Modelos", CAMPOS = new List<campo>() }));
             Assert.False(conexao.Criar_tabela(new tabela { NOME = "MARCAS", CAMPOS = new List<campo>() }));
+
+            // a field asked to be the table's auto increment
+            Assert.True(new tabela().Criar_tabela(new tabela { NOME = "SENHAS", DESCRICAO = "Senhas",
+                CAMPOS = new List<campo> { new campo { NOME_CAMPO = "NUMERO", NOME_TIPO = "int", AUTO_INCREMENTO = true } } }));
+            Assert.True(new campo().Get_allcampos("SENHAS", banco.ConString).Single(c => c.NOME_CAMPO == "NUMERO").AUTO_INCREMENTO);
         }
 
         [Fact]
@@ -92,6 +97,21 @@ namespace Classes.Tests
             Assert.Equal(cod, DefinirTabela("PEDIDOS", false, cod.ToString()));
             Assert.Equal(0L, Valor("SELECT COUNT(*) FROM sys.triggers WHERE name = 'LOG_PEDIDOS'"));
             Assert.Equal("Tabela PEDIDOS", new tabela().Get_tabelaByCod(cod, banco.ConString).DESCRICAO);
+
+            // users defining tables at the same time: each gets its own table's code, tab and COD field
+            var codigos = new int[12];
+            System.Threading.Tasks.Parallel.For(0, codigos.Length, i => codigos[i] = DefinirTabela("PARALELA" + i, false));
+            for (int i = 0; i < codigos.Length; i++)
+            {
+                Assert.Equal(codigos[i], new tabela().Get_tabelaByName("PARALELA" + i, banco.ConString).COD);
+                Assert.Equal("COD", Assert.Single(Assert.Single(new ficha_tab_campos().Get_allfichas(codigos[i], banco.ConString)).CAMPOS).NOME_CAMPO);
+            }
+
+            // names typed with a space
+            int itens = DefinirTabela("ITENS PEDIDO", true);
+            Assert.Equal(1L, Valor("SELECT COUNT(*) FROM sys.triggers WHERE name = 'LOG_ITENS PEDIDO'"));
+            DefinirCampo(itens, "DATA ENTREGA", 2, "10", "", false);
+            Assert.Equal(new[] { "COD", "ID_USER", "DATA ENTREGA" }, new campo().Get_allcampos("ITENS PEDIDO", banco.ConString).Select(c => c.NOME_CAMPO).ToArray());
         }
 
         [Fact]

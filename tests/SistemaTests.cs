@@ -27,6 +27,18 @@ namespace Classes.Tests
             Assert.Equal(new[] { "Aluguel", "Luz" }, despesas.Select(d => d.DESCRICAO_DESPESA).ToArray());
             Assert.Equal(180.35m, despesas[1].VR_DESPESA);
             Assert.Equal("Água", Assert.Single(new Despesa().Get_Despesas("11/2026", banco.ConString)).DESCRICAO_DESPESA);
+
+            // a program whose culture writes dates month first
+            var cultura = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+            try
+            {
+                Assert.Equal(2, new Despesa().Get_Despesas("12/2026", banco.ConString).Count);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = cultura;
+            }
         }
     }
 }

@@ -51,6 +51,8 @@ namespace Classes.Tests
 
             var visao = new RelatorioRPT().GetDados(banco.ConString, "V_CLIENTES WHERE COD = 2");
             Assert.Equal("Olinda", visao.Tables[0].Rows[0]["CIDADE"]);
+
+            Assert.Throws<Exception>(() => conexao.GetTabelaDataSet("SELECT * FROM NAO_EXISTE"));
         }
 
         [Fact]
@@ -75,6 +77,11 @@ namespace Classes.Tests
             var campo = new campos_dados().Get_Dados("ZCAMPOS", 37, banco.ConString);
             Assert.Equal("34", campo.Single(d => d.NOME_CAMPO == "CAMPO_REL").VALOR);
             Assert.Equal(2, campo.Single(d => d.NOME_CAMPO == "CAMPO_REL").TIPO_CAMPO);
+
+            // a registered table whose columns have no ZCAMPOS rows
+            var sistema = new campos_dados().Get_Dados("ZSISTEMA", 1, banco.ConString).Single(d => d.NOME_CAMPO == "NOME");
+            Assert.Equal("Gerador", sistema.VALOR);
+            Assert.Null(sistema.TIPO_CAMPO);
         }
 
         [Fact]

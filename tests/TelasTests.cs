@@ -176,6 +176,10 @@ namespace Classes.Tests
             procedimento.ExecutaEvento("P_TOTAL_CIDADE(2)", banco.ConString);
             Assert.Equal("20", procedimento.DADOSRETORNO.Single(d => d.NOME_CAMPO == "TOTAL").VALOR);
             Assert.Equal("Olinda", procedimento.DADOSRETORNO.Single(d => d.NOME_CAMPO == "NOME").VALOR);
+
+            // a value typed on the screen reaches the routine as it was written
+            procedimento.ExecutaEvento("P_ECO('Loja (centro), D''Ávila')", banco.ConString);
+            Assert.Equal("Loja (centro), D'Ávila", Assert.Single(procedimento.DADOSRETORNO).VALOR);
         }
     }
 }
