@@ -112,6 +112,10 @@ namespace Classes.Tests
             Assert.Equal(1L, Valor("SELECT COUNT(*) FROM sys.triggers WHERE name = 'LOG_ITENS PEDIDO'"));
             DefinirCampo(itens, "DATA ENTREGA", 2, "10", "", false);
             Assert.Equal(new[] { "COD", "ID_USER", "DATA ENTREGA" }, new campo().Get_allcampos("ITENS PEDIDO", banco.ConString).Select(c => c.NOME_CAMPO).ToArray());
+            var item = new campos_dados().Get_Campos("ITENS PEDIDO", banco.ConString);
+            TabelasTests.Preencher(item, ("COD", ""), ("DATA ENTREGA", "10/12/2026"));
+            int codItem = new campos_dados().SalvarDados(item, "ITENS PEDIDO", 1, banco.ConString);
+            Assert.Equal("10/12/2026", new campos_dados().Get_Dados("ITENS PEDIDO", codItem, banco.ConString).Single(d => d.NOME_CAMPO == "DATA ENTREGA").VALOR);
         }
 
         [Fact]

@@ -66,13 +66,13 @@ namespace Classes
             SqlCommand cmd = new SqlCommand("", Conexao, transaction);
             try
             {   
-                cmd.CommandText = "CREATE TABLE dbo." + tabela.NOME + " (COD INT NOT NULL" + (tabela.CAMPOS.Exists(c => c.AUTO_INCREMENTO) ? "" : " IDENTITY (1, 1)") + ") ON [PRIMARY]";
+                cmd.CommandText = "CREATE TABLE dbo." + tabela.Delimitar(tabela.NOME) + " (COD INT NOT NULL" + (tabela.CAMPOS.Exists(c => c.AUTO_INCREMENTO) ? "" : " IDENTITY (1, 1)") + ") ON [PRIMARY]";
                 cmd.ExecuteNonQuery();
-                cmd.CommandText = "ALTER TABLE dbo." + tabela.NOME + " ADD CONSTRAINT PK_" + tabela.NOME + " PRIMARY KEY CLUSTERED (COD) WITH( STATISTICS_NORECOMPUTE = OFF, IGNORE_DUP_KEY = OFF, ALLOW_ROW_LOCKS = ON, ALLOW_PAGE_LOCKS = ON) ON [PRIMARY] ";
+                cmd.CommandText = "ALTER TABLE dbo." + tabela.Delimitar(tabela.NOME) + " ADD CONSTRAINT " + tabela.Delimitar("PK_" + tabela.NOME) + " PRIMARY KEY CLUSTERED (COD) WITH( STATISTICS_NORECOMPUTE = OFF, IGNORE_DUP_KEY = OFF, ALLOW_ROW_LOCKS = ON, ALLOW_PAGE_LOCKS = ON) ON [PRIMARY] ";
                 cmd.ExecuteNonQuery();                
                 foreach (campo c in tabela.CAMPOS)
                 {
-                    cmd.CommandText= "ALTER TABLE dbo." + tabela.NOME + " ADD " + c.NOME_CAMPO + " " + c.NOME_TIPO.ToUpper();
+                    cmd.CommandText= "ALTER TABLE dbo." + tabela.Delimitar(tabela.NOME) + " ADD " + tabela.Delimitar(c.NOME_CAMPO) + " " + tabela.Delimitar(c.NOME_TIPO.ToUpper());
                     if (!c.TAMANHO.Equals(null) && c.TAMANHO > 0)
                         cmd.CommandText += "(" + c.TAMANHO + ")";
                     if (c.PERMITIR_NULO)

@@ -92,7 +92,7 @@ namespace Classes
                 }
                 cmd.Connection = c.Conexao;
 
-                cmd.CommandText = string.Format(@"SELECT * FROM {0} ", tabela);
+                cmd.CommandText = string.Format(@"SELECT * FROM {0} ", Classes.tabela.Delimitar(tabela));
 
                 if (cod > 0)
                 {
@@ -193,7 +193,7 @@ namespace Classes
                     {
                         if (!d.NOME_CAMPO.ToUpper().Equals("COD") && !String.IsNullOrEmpty(d.VALOR))
                         {
-                            sql += d.NOME_CAMPO + ",";
+                            sql += Classes.tabela.Delimitar(d.NOME_CAMPO) + ",";
                             if (d.DBTIPO.ToUpper().Equals("DECIMAL") || d.DBTIPO.ToUpper().Equals("FLOAT"))
                             {
                                 sql_values += "'" + d.VALOR.Replace(".", "").Replace(",", ".").Replace("'", "''") + "',";
@@ -214,7 +214,7 @@ namespace Classes
                     sql = sql.Remove(sql.Length - 1);
                     sql_values = sql_values.Remove(sql_values.Length - 1);
 
-                    cmd.CommandText = string.Format("INSERT INTO {0} ({1}) VALUES ({2}) SELECT SCOPE_IDENTITY()", tabela, sql, sql_values);
+                    cmd.CommandText = string.Format("INSERT INTO {0} ({1}) VALUES ({2}) SELECT SCOPE_IDENTITY()", Classes.tabela.Delimitar(tabela), sql, sql_values);
                     cod = Convert.ToInt32(cmd.ExecuteScalar());
 
                     if (tabela.ToUpper().Equals("ZTABELAS"))
@@ -286,7 +286,7 @@ namespace Classes
                     {
                         if (!d.NOME_CAMPO.ToUpper().Equals("COD") && !d.NOME_CAMPO.ToUpper().Equals("ID_USER"))
                         {
-                            sql += d.NOME_CAMPO + "= ";
+                            sql += Classes.tabela.Delimitar(d.NOME_CAMPO) + "= ";
                             if (String.IsNullOrEmpty(d.VALOR))
                             {
                                 sql += "NULL,";
@@ -308,7 +308,7 @@ namespace Classes
 
                     }
                     sql = sql.Remove(sql.Length - 1);
-                    cmd.CommandText = string.Format("UPDATE {0} SET {1} WHERE COD ={2}", tabela, sql, int.Parse(COD_USUARIO));
+                    cmd.CommandText = string.Format("UPDATE {0} SET {1} WHERE COD ={2}", Classes.tabela.Delimitar(tabela), sql, int.Parse(COD_USUARIO));
                     cmd.ExecuteNonQuery();
 
                     if (tabela.ToUpper().Equals("ZCAMPOS"))
@@ -582,7 +582,7 @@ namespace Classes
                 //excluir da tabela
                 if (cod > 0)
                 {
-                    cmd.CommandText = string.Format("DELETE FROM {0} WHERE COD = {1} ", tabela, cod);
+                    cmd.CommandText = string.Format("DELETE FROM {0} WHERE COD = {1} ", Classes.tabela.Delimitar(tabela), cod);
                     cmd.ExecuteNonQuery();
                 }
 

@@ -51,7 +51,7 @@ namespace Classes
                 if (!String.IsNullOrEmpty(nomecampo) && !String.IsNullOrEmpty(nometabela))
                 {
 
-                    string commandText = string.Format(@"SELECT {1}.COD,{1}.{0} FROM {1} ", nomecampo, nometabela);
+                    string commandText = string.Format(@"SELECT {1}.COD,{1}.{0} FROM {1} ", tabela.Delimitar(nomecampo), tabela.Delimitar(nometabela));
                     if (!String.IsNullOrEmpty(filtro))
                     {
                         if (filtro.Contains("@")|| filtro.Contains("$"))
@@ -64,7 +64,7 @@ namespace Classes
                         }
 
                     }
-                    commandText += string.Format(" ORDER BY {0}.{1}", nometabela, nomecampo);
+                    commandText += string.Format(" ORDER BY {0}.{1}", tabela.Delimitar(nometabela), tabela.Delimitar(nomecampo));
 
                     cmd.Connection = c.Conexao;
                     cmd.CommandText = commandText;
