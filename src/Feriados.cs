@@ -83,7 +83,7 @@ namespace Classes
                         f = new Feriados();
                         for (int i = 0; i < retorno.FieldCount; i++)
                         {
-                            if (!string.IsNullOrEmpty(retorno[i].ToString().ToString()))
+                            if (!string.IsNullOrEmpty(retorno[i].ToString()))
                                 if (f.GetType().GetProperties().ToList().Exists(x => x.Name.Equals(retorno.GetName(i).ToUpper())))
                                     f.GetType().GetProperty(retorno.GetName(i).ToUpper()).SetValue(f, retorno[i], null);
                         }

@@ -73,7 +73,7 @@ namespace Classes
                 foreach (campo c in tabela.CAMPOS)
                 {
                     cmd.CommandText= "ALTER TABLE dbo." + tabela.Delimitar(tabela.NOME) + " ADD " + tabela.Delimitar(c.NOME_CAMPO) + " " + tabela.Delimitar(c.NOME_TIPO.ToUpper());
-                    if (!c.TAMANHO.Equals(null) && c.TAMANHO > 0)
+                    if (c.TAMANHO != null && c.TAMANHO > 0)
                         cmd.CommandText += "(" + c.TAMANHO + ")";
                     if (c.PERMITIR_NULO)
                         cmd.CommandText += " NULL";
@@ -162,7 +162,7 @@ namespace Classes
                     tabela t = new tabela();
                     for(int i = 0; i < retorno.FieldCount; i++)
                     {
-                        if (!string.IsNullOrEmpty(retorno[i].ToString().ToString()))
+                        if (!string.IsNullOrEmpty(retorno[i].ToString()))
                             if (t.GetType().GetProperties().ToList().Exists(x => x.Name.Equals(retorno.GetName(i))))
                                 t.GetType().GetProperty(retorno.GetName(i)).SetValue(t, retorno[i], null);
                     }

@@ -93,7 +93,7 @@ namespace Classes
                     EventoTela r = new EventoTela();
                     for (int i = 0; i < retorno.FieldCount; i++)
                     {
-                        if (!string.IsNullOrEmpty(retorno[i].ToString().ToString()))
+                        if (!string.IsNullOrEmpty(retorno[i].ToString()))
                             if (r.GetType().GetProperties().ToList().Exists(x => x.Name.Equals(retorno.GetName(i).ToUpper())))
                                 r.GetType().GetProperty(retorno.GetName(i).ToUpper()).SetValue(r, retorno[i], null);
                     }
@@ -136,7 +136,7 @@ namespace Classes
                     EventoTela r = new EventoTela();
                     for (int i = 0; i < retorno.FieldCount; i++)
                     {
-                        if (!string.IsNullOrEmpty(retorno[i].ToString().ToString()))
+                        if (!string.IsNullOrEmpty(retorno[i].ToString()))
                             if (r.GetType().GetProperties().ToList().Exists(x => x.Name.Equals(retorno.GetName(i).ToUpper())))
                                 r.GetType().GetProperty(retorno.GetName(i).ToUpper()).SetValue(r, retorno[i], null);
                     }

@@ -83,7 +83,7 @@ namespace Classes
                         ItensRetorno r = new ItensRetorno();
                         for (int i = 0; i < retorno.FieldCount; i++)
                         {
-                            if (!string.IsNullOrEmpty(retorno[i].ToString().ToString()))
+                            if (!string.IsNullOrEmpty(retorno[i].ToString()))
                                 if (r.GetType().GetProperties().ToList().Exists(x => x.Name.Equals(retorno.GetName(i).ToUpper())))
                                     r.GetType().GetProperty(retorno.GetName(i).ToUpper()).SetValue(r, retorno[i], null);
                         }

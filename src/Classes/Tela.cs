@@ -214,7 +214,7 @@ namespace Classes
                     {
                         if (!string.IsNullOrEmpty(retorno[i].ToString()) && newTela.GetType().GetProperties().ToList().Exists(x => x.Name.Equals(retorno.GetName(i).ToUpper())))//a Classe Contem o campo trazido na consulta
                         {
-                            newTela.GetType().GetProperty(retorno.GetName(i).ToUpper()).SetValue(newTela, retorno[i], null); ;//Coloca o valor no Campo correspondente
+                            newTela.GetType().GetProperty(retorno.GetName(i).ToUpper()).SetValue(newTela, retorno[i], null);//Coloca o valor no Campo correspondente
                         }
                     }
                     Lista.Add(newTela);
@@ -267,7 +267,7 @@ namespace Classes
                     {
                         if (!string.IsNullOrEmpty(retorno[i].ToString()) && newTela.GetType().GetProperties().ToList().Exists(x => x.Name.Equals(retorno.GetName(i).ToUpper())))//a Classe Contem o campo trazido na consulta
                         {
-                            newTela.GetType().GetProperty(retorno.GetName(i).ToUpper()).SetValue(newTela, retorno[i], null); ;//Coloca o valor no Campo correspondente
+                            newTela.GetType().GetProperty(retorno.GetName(i).ToUpper()).SetValue(newTela, retorno[i], null);//Coloca o valor no Campo correspondente
                         }
                     }
                 }
@@ -314,7 +314,7 @@ namespace Classes
                     {
                         if (!string.IsNullOrEmpty(retorno[i].ToString()) && newTela.GetType().GetProperties().ToList().Exists(x => x.Name.Equals(retorno.GetName(i).ToUpper())))//a Classe Contem o campo trazido na consulta
                         {
-                            newTela.GetType().GetProperty(retorno.GetName(i).ToUpper()).SetValue(newTela, retorno[i], null); ;//Coloca o valor no Campo correspondente
+                            newTela.GetType().GetProperty(retorno.GetName(i).ToUpper()).SetValue(newTela, retorno[i], null);//Coloca o valor no Campo correspondente
                         }
                     }
                 }

@@ -63,7 +63,7 @@ namespace Classes
                     menu m = new menu();
                     for (int i = 0; i < retorno.FieldCount; i++)
                     {
-                        if (!string.IsNullOrEmpty(retorno[i].ToString().ToString()))
+                        if (!string.IsNullOrEmpty(retorno[i].ToString()))
                             if (m.GetType().GetProperties().ToList().Exists(x => x.Name.Equals(retorno.GetName(i).ToUpper())))
                                 m.GetType().GetProperty(retorno.GetName(i).ToUpper()).SetValue(m, retorno[i], null);
                     }

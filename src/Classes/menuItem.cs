@@ -83,7 +83,7 @@ namespace Classes
                     m = new menuItem();
                     for (int i = 0; i < retorno.FieldCount; i++)
                     {
-                        if (!string.IsNullOrEmpty(retorno[i].ToString().ToString()))
+                        if (!string.IsNullOrEmpty(retorno[i].ToString()))
                             if (m.GetType().GetProperties().ToList().Exists(x => x.Name.Equals(retorno.GetName(i).ToUpper())))
                                 m.GetType().GetProperty(retorno.GetName(i).ToUpper()).SetValue(m, retorno[i], null);
                     }
@@ -121,7 +121,7 @@ namespace Classes
                     comando.Parameters.AddWithValue("@URL", url ?? "");
                     comando.Parameters.AddWithValue("@USUARIO", codUsuario);
                     c.Conectar();
-                    retorno = comando.ExecuteScalar() !=null ? true : false;
+                    retorno = comando.ExecuteScalar() != null;
                 }
                 catch (Exception ex)
                 {
@@ -157,7 +157,7 @@ namespace Classes
                 {
                     for (int i = 0; i < retorno.FieldCount; i++)
                     {
-                        if (!string.IsNullOrEmpty(retorno[i].ToString().ToString()))
+                        if (!string.IsNullOrEmpty(retorno[i].ToString()))
                             if (m.GetType().GetProperties().ToList().Exists(x => x.Name.Equals(retorno.GetName(i).ToUpper())))
                                 m.GetType().GetProperty(retorno.GetName(i).ToUpper()).SetValue(m, retorno[i], null);
                     }

@@ -74,7 +74,7 @@ namespace Classes
                     {
                         if (!string.IsNullOrEmpty(retorno[i].ToString()) && rel.GetType().GetProperties().ToList().Exists(x => x.Name.Equals(retorno.GetName(i).ToUpper())))//a Classe Contem o campo trazido na consulta
                         {
-                            rel.GetType().GetProperty(retorno.GetName(i).ToUpper()).SetValue(rel, retorno[i], null); ;//Coloca o valor no Campo correspondente
+                            rel.GetType().GetProperty(retorno.GetName(i).ToUpper()).SetValue(rel, retorno[i], null);//Coloca o valor no Campo correspondente
                         }
                     }
                 }
