@@ -36,7 +36,7 @@ namespace Classes
             Conexaobd c = new Conexaobd();
             SqlCommand sqlc = new SqlCommand();
             List<Despesa> retVar = new List<Despesa>();
-            Despesa mailAuto;
+            Despesa despesa;
             DateTime dataInicioComp = DateTime.Parse(string.Format("01/{0}", competencia), new System.Globalization.CultureInfo("pt-BR"));
             DateTime dataFinalComp = dataInicioComp.AddMonths(1).AddDays(-1);
             try
@@ -57,14 +57,14 @@ namespace Classes
                 retorno = sqlc.ExecuteReader();
                 while (retorno.Read())
                 {
-                    mailAuto = new Despesa();
+                    despesa = new Despesa();
                     for (int i = 0; i < retorno.FieldCount; i++)
                     {
                         if (!string.IsNullOrEmpty(retorno[i].ToString()))
-                            if (mailAuto.GetType().GetProperties().ToList().Exists(x => x.Name.Equals(retorno.GetName(i).ToUpper())))
-                                mailAuto.GetType().GetProperty(retorno.GetName(i).ToUpper()).SetValue(mailAuto, retorno[i], null);
+                            if (despesa.GetType().GetProperties().ToList().Exists(x => x.Name.Equals(retorno.GetName(i).ToUpper())))
+                                despesa.GetType().GetProperty(retorno.GetName(i).ToUpper()).SetValue(despesa, retorno[i], null);
                     }
-                    retVar.Add(mailAuto);
+                    retVar.Add(despesa);
                 }
                 return retVar;
             }

@@ -191,10 +191,10 @@ namespace Classes
 
             emailCopia = string.IsNullOrEmpty(emailCopia) ? "" : emailCopia;
 
-	        foreach (string emailDestHPC in emailCopia.Replace(";", ",").Split(','))
+	        foreach (string emailCopiaOculta in emailCopia.Replace(";", ",").Split(','))
 	        {
-		        if (!string.IsNullOrEmpty(emailDestHPC))
-			        mailMessage.Bcc.Add(new MailAddress(emailDestHPC));
+		        if (!string.IsNullOrEmpty(emailCopiaOculta))
+			        mailMessage.Bcc.Add(new MailAddress(emailCopiaOculta));
 	        }
 
             mailMessage.Subject = assunto;

@@ -477,14 +477,14 @@ namespace Classes
 
                 while (retorno.Read())
                 {
-                    ParametroRPT Relatorio = new ParametroRPT();
+                    ParametroRPT Parametro = new ParametroRPT();
 
                     for (int i = 0; i < retorno.FieldCount; i++)
                     {
-                        if (!string.IsNullOrEmpty(retorno[i].ToString()) && Relatorio.GetType().GetProperties().ToList().Exists(x =>
-                            x.Name.Equals(retorno.GetName(i).ToUpper())))    { Relatorio.GetType().GetProperty(retorno.GetName(i).ToUpper()).SetValue(Relatorio, retorno[i], null); }
+                        if (!string.IsNullOrEmpty(retorno[i].ToString()) && Parametro.GetType().GetProperties().ToList().Exists(x =>
+                            x.Name.Equals(retorno.GetName(i).ToUpper())))    { Parametro.GetType().GetProperty(retorno.GetName(i).ToUpper()).SetValue(Parametro, retorno[i], null); }
                     }                  
-                    ret.Add(Relatorio);
+                    ret.Add(Parametro);
                 }
             }
             catch (Exception Ex)
@@ -727,14 +727,14 @@ namespace Classes
 
                 while (retorno.Read())
                 {
-                    TagValores Relatorio = new TagValores();
+                    TagValores Tag = new TagValores();
 
                     for (int i = 0; i < retorno.FieldCount; i++)
                     {
-                        if (!string.IsNullOrEmpty(retorno[i].ToString()) && Relatorio.GetType().GetProperties().ToList().Exists(x =>
-                            x.Name.Equals(retorno.GetName(i).ToUpper())))   { Relatorio.GetType().GetProperty(retorno.GetName(i).ToUpper()).SetValue(Relatorio, retorno[i], null); }
+                        if (!string.IsNullOrEmpty(retorno[i].ToString()) && Tag.GetType().GetProperties().ToList().Exists(x =>
+                            x.Name.Equals(retorno.GetName(i).ToUpper())))   { Tag.GetType().GetProperty(retorno.GetName(i).ToUpper()).SetValue(Tag, retorno[i], null); }
                     }
-                    ret.Add(Relatorio);
+                    ret.Add(Tag);
                 }
 
                 GetValoresTags(ref ret, visao, parametros, conString);
@@ -893,15 +893,15 @@ namespace Classes
 
                 while (retorno.Read())
                 {
-                    ParametroView Relatorio = new ParametroView();
+                    ParametroView Parametro = new ParametroView();
 
                     for (int i = 0; i < retorno.FieldCount; i++)
                     {
-                        if (!string.IsNullOrEmpty(retorno[i].ToString()) && Relatorio.GetType().GetProperties().ToList().Exists(x =>
-                            x.Name.Equals(retorno.GetName(i).ToUpper()))) { Relatorio.GetType().GetProperty(retorno.GetName(i).ToUpper()).SetValue(Relatorio, retorno[i], null); }
+                        if (!string.IsNullOrEmpty(retorno[i].ToString()) && Parametro.GetType().GetProperties().ToList().Exists(x =>
+                            x.Name.Equals(retorno.GetName(i).ToUpper()))) { Parametro.GetType().GetProperty(retorno.GetName(i).ToUpper()).SetValue(Parametro, retorno[i], null); }
                     }
 
-                    ret.Add(Relatorio);
+                    ret.Add(Parametro);
                 }
             }
             catch (Exception Ex)

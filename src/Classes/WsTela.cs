@@ -221,7 +221,7 @@ namespace Classes
             SqlDataReader dr;
             Conexaobd con = new Conexaobd();
             SqlCommand cmdSQL = new SqlCommand();
-            WsTela ord = new WsTela();
+            WsTela wsTela = new WsTela();
             try
             {
                 if (!string.IsNullOrEmpty(conString))
@@ -240,16 +240,16 @@ namespace Classes
                     {
                         if (!string.IsNullOrEmpty(dr[i].ToString()))
                         {
-                            if (ord.GetType().GetProperties().ToList().Exists(x => x.Name.Equals(dr.GetName(i).ToUpper())))
+                            if (wsTela.GetType().GetProperties().ToList().Exists(x => x.Name.Equals(dr.GetName(i).ToUpper())))
                             {
-                                ord.GetType().GetProperty(dr.GetName(i).ToUpper()).SetValue(ord, dr[i], null);
+                                wsTela.GetType().GetProperty(dr.GetName(i).ToUpper()).SetValue(wsTela, dr[i], null);
                             }
                         }
                     }
                 }
-                ord.PARAMETROS = new WsTelaParametros().GetParametrosServicoTela(conString, cod);
+                wsTela.PARAMETROS = new WsTelaParametros().GetParametrosServicoTela(conString, cod);
 
-                ord.RETORNOS = new WsTelaRetornos().GetRetornosServicoTela(conString, cod);
+                wsTela.RETORNOS = new WsTelaRetornos().GetRetornosServicoTela(conString, cod);
 
             }
             catch (System.Exception e)
@@ -260,7 +260,7 @@ namespace Classes
             {
                 con.Desconectar();
             }
-            return ord;
+            return wsTela;
         }
 
 
@@ -336,7 +336,7 @@ namespace Classes
         }
 
 
-        void ExecutaEvento(string Evento, string Parans, string conString = "")
+        void ExecutaEvento(string Evento, string Parametros, string conString = "")
         {
             Conexaobd con = new Conexaobd();
             SqlCommand cmdSQL = new SqlCommand();
@@ -354,18 +354,18 @@ namespace Classes
 
                     if (TIPO_RETORNO.Equals("TABLE"))
                     {
-                        cmdSQL.CommandText = string.Format(@"SELECT TOP 1 * FROM {0}", Conexaobd.Chamada(cmdSQL, Evento + Parans));
+                        cmdSQL.CommandText = string.Format(@"SELECT TOP 1 * FROM {0}", Conexaobd.Chamada(cmdSQL, Evento + Parametros));
                     }
                     else
                     {
-                        cmdSQL.CommandText = string.Format(@"SELECT dbo.{0}", Conexaobd.Chamada(cmdSQL, Evento + Parans));
+                        cmdSQL.CommandText = string.Format(@"SELECT dbo.{0}", Conexaobd.Chamada(cmdSQL, Evento + Parametros));
                     }
 
                 }
                 else
                 {
 
-                    cmdSQL.CommandText = string.Format(@"EXEC {0} ", Conexaobd.Chamada(cmdSQL, Evento + Parans, true));
+                    cmdSQL.CommandText = string.Format(@"EXEC {0} ", Conexaobd.Chamada(cmdSQL, Evento + Parametros, true));
 
                 }
                 con.Conectar();

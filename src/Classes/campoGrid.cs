@@ -170,8 +170,7 @@ namespace Classes
             }
             string sql = "";
             string sql_values = "";
-            var odata = dados.Where(d => d.NOME_CAMPO.ToUpper().Equals("COD")).SingleOrDefault();
-            string COD_USUARIO = odata.VALOR;
+            string codRegistro = dados.Where(d => d.NOME_CAMPO.ToUpper().Equals("COD")).SingleOrDefault().VALOR;
 
 
             tabela tab = new tabela().Get_tabelaByName(tabela, conString);
@@ -182,7 +181,7 @@ namespace Classes
             try
             {
 
-                if (String.IsNullOrEmpty(COD_USUARIO))
+                if (String.IsNullOrEmpty(codRegistro))
                 {
                     if (tab.CONTROLA_LOG)
                     {
@@ -219,8 +218,6 @@ namespace Classes
 
                     if (tabela.ToUpper().Equals("ZTABELAS"))
                     {
-                        int codtabela = cod;
-
                         string Nometabela = dados.Where(d => d.NOME_CAMPO.ToUpper().Equals("NOME")).SingleOrDefault().VALOR;
 
                         cmd.CommandText = string.Format(@"CREATE TABLE {0} 
@@ -232,18 +229,18 @@ namespace Classes
                         cmd.ExecuteNonQuery();
 
                         cmd.CommandText = string.Format(@"INSERT INTO ZFICHA_TAB_CAMPOS (COD_TABELA,NOME,ORDEM)
-                                                                VALUES ({0},'Geral', 1) SELECT SCOPE_IDENTITY()", codtabela);
+                                                                VALUES ({0},'Geral', 1) SELECT SCOPE_IDENTITY()", cod);
                         int ficha = Convert.ToInt32(cmd.ExecuteScalar());
 
                         cmd.CommandText = string.Format(@"INSERT INTO ZCAMPOS 
                                                 (NOME_CAMPO,COD_TABELA,TIPO_CAMPO,TAMANHO_CAMPO,ORDEM,EDITAVEL,
                                                 NOME_CAPTION,VISIVEL,OBRIGATORIO,FICHA)
-                                                VALUES('COD',{0},1,50,1,0,'COD',1,1,{1})", codtabela, ficha);
+                                                VALUES('COD',{0},1,50,1,0,'COD',1,1,{1})", cod, ficha);
                         cmd.ExecuteNonQuery();
                     }
                     else if (tabela.ToUpper().Equals("ZCAMPOS"))
                     {
-                        string tipocampo = dados.Where(d => d.NOME_CAMPO.ToUpper().Equals("NOME_CAMPO")).SingleOrDefault().VALOR.ToUpper();
+                        string nomecampo = dados.Where(d => d.NOME_CAMPO.ToUpper().Equals("NOME_CAMPO")).SingleOrDefault().VALOR.ToUpper();
                         string dbtamanho = dados.Where(d => d.NOME_CAMPO.ToUpper().Equals("DBTAMANHO")).SingleOrDefault().VALOR.ToUpper();
                         int dbtipo = 0;
                         int.TryParse(dados.Where(d => d.NOME_CAMPO.ToUpper().Equals("DBTIPO")).SingleOrDefault().VALOR, out dbtipo);
@@ -262,17 +259,17 @@ namespace Classes
                         int.TryParse(dados.Where(d => d.NOME_CAMPO.ToUpper().Equals("COD_TABELA")).SingleOrDefault().VALOR, out codtb);
                         string nometabela = new tabela().Get_tabelaByCod(codtb, conString).NOME.ToUpper();
 
-                        cmd.CommandText = string.Format("ALTER TABLE {0} ADD {1} {2} NULL", Classes.tabela.Delimitar(nometabela), Classes.tabela.Delimitar(tipocampo), tipo_dado);
+                        cmd.CommandText = string.Format("ALTER TABLE {0} ADD {1} {2} NULL", Classes.tabela.Delimitar(nometabela), Classes.tabela.Delimitar(nomecampo), tipo_dado);
                         cmd.ExecuteNonQuery();
 
                         if (codrel > 0)
                         {
                             tabela tabrel = new tabela().Get_tabelaByCod(codrel, conString);
-                            new relacionamento().AddRelacionamento(ref cmd, nometabela, tabrel.NOME, tipocampo);
+                            new relacionamento().AddRelacionamento(ref cmd, nometabela, tabrel.NOME, nomecampo);
                         }
                         if (chaveunica)
                         {
-                            new relacionamento().AddConstraintUnique(ref cmd, nometabela, tipocampo);
+                            new relacionamento().AddConstraintUnique(ref cmd, nometabela, nomecampo);
                         }
                     }
                 }
@@ -308,7 +305,7 @@ namespace Classes
 
                     }
                     sql = sql.Remove(sql.Length - 1);
-                    cmd.CommandText = string.Format("UPDATE {0} SET {1} WHERE COD ={2}", Classes.tabela.Delimitar(tabela), sql, int.Parse(COD_USUARIO));
+                    cmd.CommandText = string.Format("UPDATE {0} SET {1} WHERE COD ={2}", Classes.tabela.Delimitar(tabela), sql, int.Parse(codRegistro));
                     cmd.ExecuteNonQuery();
 
                     if (tabela.ToUpper().Equals("ZCAMPOS"))
@@ -363,15 +360,13 @@ namespace Classes
                         }
                     }
 
-                    cod = int.Parse(COD_USUARIO);
+                    cod = int.Parse(codRegistro);
                 }
                 if (tabela.ToUpper().Equals("ZTABELAS"))
                 {
                     //ativa e desativa log insert,delete e update
                     bool controlalog = false;
                     bool.TryParse(dados.Where(d => d.NOME_CAMPO.ToUpper().Equals("CONTROLA_LOG")).SingleOrDefault().VALOR, out controlalog);
-
-                    int codtabela = cod;
 
                     string nometabela = dados.Where(d => d.NOME_CAMPO.ToUpper().Equals("NOME")).SingleOrDefault().VALOR;
                     string gatilho = Classes.tabela.Delimitar("LOG_" + nometabela);
@@ -438,7 +433,7 @@ namespace Classes
                                                     END
                                                     '
                                                 END";
-                        cmd.CommandText = string.Format(triggerSql, Classes.tabela.Delimitar(nometabela), codtabela, gatilho.Replace("'", "''"),
+                        cmd.CommandText = string.Format(triggerSql, Classes.tabela.Delimitar(nometabela), cod, gatilho.Replace("'", "''"),
                             nometabela.Replace("'", "''"), Classes.tabela.Delimitar(nometabela).Replace("'", "''"), nometabela.Replace("'", "''''"));
                         cmd.ExecuteNonQuery();
                     }

@@ -370,11 +370,11 @@ namespace Classes
                 while (retorno.Read())
                 {
                     campo_tela campo = new campo_tela();
-                    for(int get_property = 0;get_property<retorno.FieldCount;get_property++)
+                    for (int i = 0; i < retorno.FieldCount; i++)
                     {
-                        if (!String.IsNullOrEmpty(retorno[get_property].ToString()) && campo.GetType().GetProperties().ToList().Exists(x => x.Name.Equals(retorno.GetName(get_property).ToUpper())))
+                        if (!String.IsNullOrEmpty(retorno[i].ToString()) && campo.GetType().GetProperties().ToList().Exists(x => x.Name.Equals(retorno.GetName(i).ToUpper())))
                         {
-                            campo.GetType().GetProperty(retorno.GetName(get_property).ToUpper()).SetValue(campo, retorno[get_property], null);
+                            campo.GetType().GetProperty(retorno.GetName(i).ToUpper()).SetValue(campo, retorno[i], null);
                         }
                     }                   
                     lista.Add(campo);

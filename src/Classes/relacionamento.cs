@@ -125,14 +125,14 @@ namespace Classes
         {
             try
             {
-                string chaveEsTemp = Classes.tabela.Delimitar(string.Format("FK_{0}_{1}_{2}", tabela.Trim(), tabelaRel.Trim(), campo.Trim()));//fk_origem_destino_campo
+                string chaveEstrangeira = Classes.tabela.Delimitar(string.Format("FK_{0}_{1}_{2}", tabela.Trim(), tabelaRel.Trim(), campo.Trim()));//fk_origem_destino_campo
                 string script = @"IF OBJECT_ID(N'{4}') IS NULL
                                ALTER TABLE {0}  WITH CHECK ADD CONSTRAINT {3} FOREIGN KEY({2})
                                REFERENCES {1} (COD)                                            
                                ALTER TABLE {0} CHECK CONSTRAINT {3}";
 
                 comandos.CommandText = string.Format(script, Classes.tabela.Delimitar(tabela), Classes.tabela.Delimitar(tabelaRel), Classes.tabela.Delimitar(campo),
-                    chaveEsTemp, chaveEsTemp.Replace("'", "''"));
+                    chaveEstrangeira, chaveEstrangeira.Replace("'", "''"));
                 comandos.ExecuteNonQuery();
 
             }
@@ -176,11 +176,11 @@ namespace Classes
         {
             try
             {
-                string chaveEsTemp = Classes.tabela.Delimitar(string.Format("UQ{0}_{1}", tabela,campo));
+                string chaveUnica = Classes.tabela.Delimitar(string.Format("UQ{0}_{1}", tabela,campo));
                 string script = @" IF OBJECT_ID(N'{3}') IS NULL
                                 ALTER TABLE {0} ADD CONSTRAINT {1} UNIQUE ({2})";
 
-                comandos.CommandText = string.Format(script, Classes.tabela.Delimitar(tabela), chaveEsTemp, Classes.tabela.Delimitar(campo), chaveEsTemp.Replace("'", "''"));
+                comandos.CommandText = string.Format(script, Classes.tabela.Delimitar(tabela), chaveUnica, Classes.tabela.Delimitar(campo), chaveUnica.Replace("'", "''"));
                 comandos.ExecuteNonQuery();
 
             }
