@@ -60,6 +60,10 @@ namespace Classes.Tests
 
             daTela.ExecutaFuncao(banco.ConString);
             Assert.Equal(750m, banco.Valor("SELECT LIMITE FROM CLIENTES WHERE COD = 2"));
+
+            daTela.PARAM_FUNC_RET = "@LIMITE = 820, @COD = 2";
+            daTela.ExecutaFuncao(banco.ConString);
+            Assert.Equal(820m, banco.Valor("SELECT LIMITE FROM CLIENTES WHERE COD = 2"));
         }
     }
 }

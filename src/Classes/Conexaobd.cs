@@ -193,6 +193,7 @@ namespace Classes
             List<string> nomes = new List<string>();
             StringBuilder valor = new StringBuilder();
             bool aspas = false, texto = false;
+            string nome = "";
             for (int i = 0; argumentos.Trim().Length > 0 && i <= argumentos.Length; i++)
             {
                 char c = i < argumentos.Length ? argumentos[i] : ',';
@@ -205,12 +206,18 @@ namespace Classes
                         valor.Clear();//o N de N'texto'
                     texto = true;
                 }
+                else if (c == '=' && !aspas && valor.ToString().StartsWith("@"))
+                {
+                    nome = valor + " = ";//argumento nomeado: @NOME = valor
+                    valor.Clear();
+                }
                 else if (c == ',' && !aspas)
                 {
-                    nomes.Add("@P" + nomes.Count);
-                    comando.Parameters.AddWithValue(nomes[nomes.Count - 1], !texto && valor.ToString().ToUpper().Equals("NULL") ? (object)DBNull.Value : valor.ToString());
+                    nomes.Add(nome + "@P" + nomes.Count);
+                    comando.Parameters.AddWithValue("@P" + (nomes.Count - 1), !texto && valor.ToString().ToUpper().Equals("NULL") ? (object)DBNull.Value : valor.ToString());
                     valor.Clear();
                     texto = false;
+                    nome = "";
                 }
                 else if (aspas || !char.IsWhiteSpace(c))
                     valor.Append(c);
